@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using IBM.Data.DB2;
 using IBM.Data.Tools.db2vcxml;
+using IBM.Data.Tools.db2vdbtk;
 using EncodingUtility = IBM.Data.Tools.db2vutlx.a;
 using NameUtility = IBM.Data.Tools.db2vcmui.nongui.utilities.a;
 using UtilityContext = IBM.Data.Tools.db2vutlx.d;
@@ -159,7 +160,7 @@ namespace IBM.Data.Tools.Model
 			root.AppendChild(toml);
 
 			// Only z/OS connections carry the DB390OPTIONS block. Every other platform stops here.
-			if (connInfo.a() != DbPlatformName.DBMS_DB2_ZOS)
+			if (connInfo.GetPlatformName() != DbPlatformName.DBMS_DB2_ZOS)
 				return root;
 
 			options = CacheDocument.CreateNode(XmlNodeType.Element, Options390.DB390OPTIONS.ToString(), "");
@@ -351,6 +352,7 @@ namespace IBM.Data.Tools.Model
 
 					if (ret && password != null && password.Length != 0)
 						ret = ConnectionNodeMapper.a(password, ref CacheDocument);
+					this.CloneDocument(CacheDocument, out BackupDocument);
 				}
 				else if (this.EnsureCacheDirectories(false))
 				{
@@ -380,9 +382,9 @@ namespace IBM.Data.Tools.Model
 			connInfo = null;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 
-			// XmlQueryHelper.a picks the quote character for the name. The result is shaped like
+			// DbObjectSearch.ChooseQuoteChar picks the quote character for the name. The result is shaped like
 			// XS/X[@DBCONNNAME="name"].
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 
@@ -397,13 +399,13 @@ namespace IBM.Data.Tools.Model
 			currentConnectionPath = xpath;
 			this.connectionName = name;
 
-			if (!StringHelper.b(cacheFilePath))
+			if (!StringHelper.HasValue(cacheFilePath))
 				return;
 			// cacheDir is the cache file path cut at its last backslash. For "C:\d\cache.xml" it
 			// is "C:\d".
 			cacheDir = cacheFilePath.Substring(0, cacheFilePath.LastIndexOf("\\"));
 
-			if (!StringHelper.b(name))
+			if (!StringHelper.HasValue(name))
 				return;
 			FileUtil.fixNameToFileFriendly(ref name);
 			serverFilesPath = cacheDir + "\\server_files\\" + name;
@@ -425,7 +427,7 @@ namespace IBM.Data.Tools.Model
 			CacheDocument.AppendChild(root);
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 
 			dbconn = chartodoc.SelectSingleNode(xpath);
@@ -526,17 +528,17 @@ namespace IBM.Data.Tools.Model
 
 			// An unknown platform is resolved from the cached connection node and written back
 			// into the caller's ConnectionInfo. The column names chosen next depend on it.
-			if (platformVersion.a() == DbPlatformName.DBMS_UNKNOWN)
+			if (platformVersion.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
-					platform = ConnectionNodeMapper.a(connnode);
+					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.a(ConnectionNodeMapper.b(platform));
+					platformVersion.a(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(dbobject, platformVersion.a(), out column1, out column2);
+			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			// XPath 1.0 string literals have no escapes. A name containing a double quote is
@@ -572,17 +574,17 @@ namespace IBM.Data.Tools.Model
 
 			strVal = null;
 
-			if (platformVersion.a() == DbPlatformName.DBMS_UNKNOWN)
+			if (platformVersion.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
-					platform = ConnectionNodeMapper.a(connnode);
+					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.a(ConnectionNodeMapper.b(platform));
+					platformVersion.a(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(dbobject, platformVersion.a(), out column1, out column2);
+			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			if (name1.IndexOf("\"") >= 0)
@@ -601,7 +603,7 @@ namespace IBM.Data.Tools.Model
 			if (fileAttr == null)
 				return strVal;
 
-			if (StringHelper.b(fileAttr.Value) && File.Exists(fileAttr.Value))
+			if (StringHelper.HasValue(fileAttr.Value) && File.Exists(fileAttr.Value))
 				strVal = fileAttr.Value;
 
 			return strVal;
@@ -627,7 +629,7 @@ namespace IBM.Data.Tools.Model
 
 			try
 			{
-				if (dsinfo == null || !StringHelper.b(dsinfo.GetXml()))
+				if (dsinfo == null || !StringHelper.HasValue(dsinfo.GetXml()))
 					return retval;
 
 				column1 = null;
@@ -725,7 +727,7 @@ namespace IBM.Data.Tools.Model
 
 			try
 			{
-				if (StringHelper.b(charto))
+				if (StringHelper.HasValue(charto))
 				{
 					string ax = CacheElem.DB2Connections.ToString() + "/" + CacheElem.ListofApp.ToString() + "/"
 						+ ObjectType.PROCEDURE.ToString() + "S/" + ObjectType.PROCEDURE.ToString()
@@ -757,17 +759,17 @@ namespace IBM.Data.Tools.Model
 			XmlAttribute fileAttr;
 			XmlDocument optionsDoc;
 
-			if (connInfo.a() == DbPlatformName.DBMS_UNKNOWN)
+			if (connInfo.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
-					platform = ConnectionNodeMapper.a(connnode);
+					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					connInfo.a(ConnectionNodeMapper.b(platform));
+					connInfo.a(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(dbobject, connInfo.a(), out column1, out column2);
+			this.GetObjectNameColumns(dbobject, connInfo.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			if (name1.IndexOf("\"") >= 0)
@@ -800,7 +802,7 @@ namespace IBM.Data.Tools.Model
 			if (!XmlQueryHelper.a(optionsXml, out optionsDoc))
 				return fileName;
 
-			if (StringHelper.b(contents))
+			if (StringHelper.HasValue(contents))
 				ret = this.BuildDdlDocument(optionsXml, contents, dbobject);
 
 			return ret;
@@ -966,7 +968,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode node;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]/" + Options390.DB390OPTIONS.ToString();
 			node = CacheDocument.SelectSingleNode(xpath);
 			if (node != null)
@@ -992,7 +994,7 @@ namespace IBM.Data.Tools.Model
 				if (XmlQueryHelper.a(optionsXml, out optionsDoc))
 				{
 					tmpname = "\"";
-					XmlQueryHelper.a(name, out tmpname);
+					DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 					xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]/" + Options390.DB390OPTIONS.ToString();
 					oldNode = CacheDocument.SelectSingleNode(xpath);
 					if (oldNode != null)
@@ -1025,7 +1027,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1043,7 +1045,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			connInfo = null;
 			dbconn = CacheDocument.SelectSingleNode(xpath);
@@ -1063,13 +1065,13 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(this.connectionName, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + connInfo.e() + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
 			{
 				dbconn.Attributes.RemoveAll();
-				ConnectionNodeMapper.a(CacheDocument, connInfo, ref dbconn);
+				ConnectionNodeMapper.FillNode(CacheDocument, connInfo, ref dbconn);
 				impnode = CacheDocument.ImportNode(dbconn, false);
 				ret = impnode.OuterXml;
 			}
@@ -1088,13 +1090,13 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(this.connectionName, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
 			{
 				dbconn.Attributes.RemoveAll();
-				ConnectionNodeMapper.a(CacheDocument, connInfo, ref dbconn);
+				ConnectionNodeMapper.FillNode(CacheDocument, connInfo, ref dbconn);
 				impnode = CacheDocument.ImportNode(dbconn, false);
 				ret = impnode.OuterXml;
 				BackupCache();
@@ -1187,7 +1189,7 @@ namespace IBM.Data.Tools.Model
 				if (info != null)
 				{
 					connections.Add(info);
-					if (StringHelper.b(parsedNames))
+					if (StringHelper.HasValue(parsedNames))
 					{
 						this.ImportConnectionXml(info.e(), info);
 						names = names + parsedNames;
@@ -1205,7 +1207,7 @@ namespace IBM.Data.Tools.Model
 		internal string ExportObjectXml(ConnectionInfo connInfo, ObjectSet dbcol)
 		{
 			XmlNode root = this.BuildConnectionNode(dbcol, connInfo);
-			ConnectionNodeMapper.a(CacheDocument, connInfo, ref root);
+			ConnectionNodeMapper.FillNode(CacheDocument, connInfo, ref root);
 			XmlNode impnode = CacheDocument.ImportNode(root, false);
 			return impnode.OuterXml;
 		}
@@ -1220,7 +1222,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1266,7 +1268,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn;
 
 			tmpname = "\"";
-			XmlQueryHelper.a(this.connectionName, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1315,17 +1317,17 @@ namespace IBM.Data.Tools.Model
 
 			column1 = null;
 			column2 = null;
-			if (connInfo.a() == DbPlatformName.DBMS_UNKNOWN)
+			if (connInfo.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
-					platform = ConnectionNodeMapper.a(connnode);
+					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null && platform.Length != 0)
-					connInfo.a(ConnectionNodeMapper.b(platform));
+					connInfo.a(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(type, connInfo.a(), out column1, out column2);
+			this.GetObjectNameColumns(type, connInfo.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			if (schema.IndexOf("\"") >= 0)
@@ -1354,18 +1356,18 @@ namespace IBM.Data.Tools.Model
 			string platform, quote1, quote2, quote3, quote4, xpath;
 			XmlNode connnode, objnode;
 
-			if (connInfo.a() == DbPlatformName.DBMS_UNKNOWN)
+			if (connInfo.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
-					platform = ConnectionNodeMapper.a(connnode);
+					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null && platform.Length != 0)
-					connInfo.a(ConnectionNodeMapper.b(platform));
+					connInfo.a(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(parentType, connInfo.a(), out parentColumn1, out parentColumn2);
-			this.GetObjectNameColumns(childType, connInfo.a(), out childColumn1, out childColumn2);
+			this.GetObjectNameColumns(parentType, connInfo.GetPlatformName(), out parentColumn1, out parentColumn2);
+			this.GetObjectNameColumns(childType, connInfo.GetPlatformName(), out childColumn1, out childColumn2);
 			quote1 = "\"";
 			quote2 = "\"";
 			quote3 = "\"";
@@ -1411,7 +1413,7 @@ namespace IBM.Data.Tools.Model
 			dbnode = CacheDocument.SelectSingleNode(xpath);
 			ret = new ObjectSet();
 			if (dbnode != null)
-				ret = ConnectionNodeMapper.a(dbnode);
+				ret = ConnectionNodeMapper.ReadObjectSet(dbnode);
 
 			return ret;
 		}
@@ -1467,7 +1469,7 @@ namespace IBM.Data.Tools.Model
 				Directory.CreateDirectory(dirVal);
 
 			// With no connection selected, only the shared server_files folder is created.
-			if (!StringHelper.b(this.connectionName))
+			if (!StringHelper.HasValue(this.connectionName))
 				return true;
 
 			string encodedString = this.connectionName;
@@ -1483,7 +1485,7 @@ namespace IBM.Data.Tools.Model
 		internal string BuildConnectionSelector(string name)
 		{
 			string tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			string xpath;
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			return xpath;
@@ -1501,7 +1503,7 @@ namespace IBM.Data.Tools.Model
 		internal string BuildConnectionPath(string name)
 		{
 			string tmpname = "\"";
-			XmlQueryHelper.a(name, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			return connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 		}
 
@@ -1533,7 +1535,7 @@ namespace IBM.Data.Tools.Model
 			ddlDoc.DocumentElement.AppendChild(elem);
 
 			tmpname = "\"";
-			XmlQueryHelper.a(this.connectionName, out tmpname);
+			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + this.connectionName + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1588,10 +1590,10 @@ namespace IBM.Data.Tools.Model
 			try
 			{
 				backupFile = FileUtil.getDefaultCacheLocation(false);
-				if (StringHelper.b(backupFile))
+				if (StringHelper.HasValue(backupFile))
 					backupFile += "\\userCacheBackup.xml";
 
-				if (StringHelper.b(backupFile) && BackupDocument != null && BackupDocument.OuterXml != null)
+				if (StringHelper.HasValue(backupFile) && BackupDocument != null && BackupDocument.OuterXml != null)
 				{
 					passwords = null;
 					backupDoc = null;
@@ -1812,7 +1814,7 @@ namespace IBM.Data.Tools.Model
 					return null;
 
 				dbData = null;
-				if (!StringHelper.b(instanceName))
+				if (!StringHelper.HasValue(instanceName))
 					return null;
 
 				if (databases == null || databases.Count == 0)
@@ -1903,7 +1905,7 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections, parts;
 
 			results = new ArrayList();
-			if (!StringHelper.b(qualifiedName))
+			if (!StringHelper.HasValue(qualifiedName))
 				return ret;
 
 			connections = ListConnectionNodes();
@@ -1911,24 +1913,24 @@ namespace IBM.Data.Tools.Model
 				return ret;
 
 			// An unknown connection name is ignored, and the search then covers all connections.
-			if (StringHelper.b(connection) && connections.Contains(connection))
+			if (StringHelper.HasValue(connection) && connections.Contains(connection))
 			{
 				connections = new ArrayList();
 				connections.Add(connection);
 			}
 
-			parts = NameUtility.a(qualifiedName);
+			parts = NameUtility.SplitName(qualifiedName);
 			if (parts == null)
 				return ret;
 
 			switch (parts.Count)
 			{
 				case 1:
-					if (StringHelper.b((string)parts[0]))
+					if (StringHelper.HasValue((string)parts[0]))
 						ret = DbObjectSearch.CollectObjectsForConnections((string)parts[0], types, connections, ref results);
 					break;
 				case 2:
-					if (StringHelper.b((string)parts[0]) && StringHelper.b((string)parts[1]))
+					if (StringHelper.HasValue((string)parts[0]) && StringHelper.HasValue((string)parts[1]))
 						ret = DbObjectSearch.CollectTypedObjects((string)parts[0], (string)parts[1], types, connections, ref results);
 					break;
 			}
@@ -1949,31 +1951,31 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections, parts;
 
 			results = new ArrayList();
-			if (!StringHelper.b(qualifiedName))
+			if (!StringHelper.HasValue(qualifiedName))
 				return ret;
 
 			connections = ListConnectionNodes();
 			if (connections == null || connections.Count == 0)
 				return ret;
 
-			if (StringHelper.b(connection) && connections.Contains(connection))
+			if (StringHelper.HasValue(connection) && connections.Contains(connection))
 			{
 				connections = new ArrayList();
 				connections.Add(connection);
 			}
 
-			parts = NameUtility.a(qualifiedName);
+			parts = NameUtility.SplitName(qualifiedName);
 			if (parts == null)
 				return ret;
 
 			switch (parts.Count)
 			{
 				case 1:
-					if (StringHelper.b((string)parts[0]))
+					if (StringHelper.HasValue((string)parts[0]))
 						ret = DbObjectSearch.CollectRoutinesForConnections((string)null, (string)parts[0], types, connections, ref results);
 					break;
 				case 2:
-					if (StringHelper.b((string)parts[0]) && StringHelper.b((string)parts[1]))
+					if (StringHelper.HasValue((string)parts[0]) && StringHelper.HasValue((string)parts[1]))
 						ret = DbObjectSearch.CollectRoutinesForConnections((string)parts[0], (string)parts[1], types, connections, ref results);
 					break;
 			}
@@ -1994,27 +1996,27 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections, parts;
 
 			results = new ArrayList();
-			if (!StringHelper.b(qualifiedName))
+			if (!StringHelper.HasValue(qualifiedName))
 				return ret;
 
 			connections = ListConnectionNodes();
 			if (connections == null || connections.Count == 0)
 				return ret;
 
-			if (StringHelper.b(connection) && connections.Contains(connection))
+			if (StringHelper.HasValue(connection) && connections.Contains(connection))
 			{
 				connections = new ArrayList();
 				connections.Add(connection);
 			}
 
-			parts = NameUtility.a(qualifiedName);
+			parts = NameUtility.SplitName(qualifiedName);
 			if (parts == null)
 				return ret;
 
 			switch (parts.Count)
 			{
 				case 2:
-					if (StringHelper.b((string)parts[0]) && StringHelper.b((string)parts[1]))
+					if (StringHelper.HasValue((string)parts[0]) && StringHelper.HasValue((string)parts[1]))
 					{
 						bool hasColumns = false;
 						foreach (DbObjectType type in types)
@@ -2033,7 +2035,7 @@ namespace IBM.Data.Tools.Model
 					}
 					break;
 				case 3:
-					if (StringHelper.b((string)parts[0]) && StringHelper.b((string)parts[1]) && StringHelper.b((string)parts[2]))
+					if (StringHelper.HasValue((string)parts[0]) && StringHelper.HasValue((string)parts[1]) && StringHelper.HasValue((string)parts[2]))
 						ret = DbObjectSearch.CollectObjectsForNames((string)parts[0], (string)parts[1], types, connections, ref results);
 					break;
 			}
@@ -2045,7 +2047,7 @@ namespace IBM.Data.Tools.Model
 		}
 
 		/// <summary>
-		/// Both names go through NameUtility.a before the search. The call stops when either name
+		/// Both names go through NameUtility.NormalizeName before the search. The call stops when either name
 		/// comes back empty.
 		/// </summary>
 		public bool FindObjectsAcrossSchemas(string schema, string name, string connection, DbObjectType[] types, out ArrayList results)
@@ -2054,19 +2056,19 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections;
 
 			results = new ArrayList();
-			if (!StringHelper.b(schema) || !StringHelper.b(name))
+			if (!StringHelper.HasValue(schema) || !StringHelper.HasValue(name))
 				return ret;
 
-			schema = NameUtility.a(schema);
-			name = NameUtility.a(name);
-			if (!StringHelper.b(schema) || !StringHelper.b(name))
+			schema = NameUtility.NormalizeName(schema);
+			name = NameUtility.NormalizeName(name);
+			if (!StringHelper.HasValue(schema) || !StringHelper.HasValue(name))
 				return ret;
 
 			connections = ListConnectionNodes();
 			if (connections == null || connections.Count == 0)
 				return ret;
 
-			if (StringHelper.b(connection) && connections.Contains(connection))
+			if (StringHelper.HasValue(connection) && connections.Contains(connection))
 			{
 				connections = new ArrayList();
 				connections.Add(connection);
@@ -2078,6 +2080,131 @@ namespace IBM.Data.Tools.Model
 				results.Sort(new PropertyComparer("getName", "DSC"));
 
 			return ret;
+		}
+
+		/// <summary>
+		/// Puts the rows of a task result under the task's connection: each table is named after its
+		/// object type and each row replaces the cached entry with the same schema and name. COLUMN
+		/// rows replace the COLUMNS of their object. ServerName of the result carries the stored XML:
+		/// the object element for a named task, otherwise the whole set element.
+		/// </summary>
+		internal ObjectEventArgs StoreResult(DbTask task, DataSet ds)
+		{
+			string schemaColumn, nameColumn;
+			XmlNode conn, parent, owner, node, stored = null;
+			ArrayList cleared = new ArrayList();
+			CacheTask cacheTask = task as CacheTask;
+
+			if (cacheTask != null)
+				return new ObjectEventArgs(GetCacheValueForMode(cacheTask.Mode, cacheTask.Key), null, cacheTask.Key,
+					ObjectType.NONE, null, DbPlatformName.DBMS_UNKNOWN);
+
+			conn = task.Connection == null ? null : CacheDocument.SelectSingleNode(BuildConnectionPath(task.Connection.e()));
+			if (conn == null)
+				return null;
+
+			DbPlatformName platform = task.Connection.GetPlatformName();
+			this.GetObjectNameColumns(task.Type, platform, out schemaColumn, out nameColumn);
+			parent = conn;
+			if (task.RelatedType != ObjectType.NONE)
+				parent = FindOrAddEntry(conn, task.Type.ToString(), new string[] { schemaColumn, nameColumn },
+					new string[] { task.Schema, task.Name }, null);
+
+			foreach (DataTable table in ds.Tables)
+			{
+				string[] keys = new string[] { "COLNAME" };
+				if (table.TableName != CacheElem.COLUMN)
+					keys = ObjectKeys(table, platform);
+
+				foreach (DataRow row in table.Rows)
+				{
+					owner = parent;
+					if (table.TableName == CacheElem.COLUMN)
+					{
+						owner = FindOrAddEntry(conn, task.Type.ToString(), new string[] { schemaColumn, nameColumn },
+							new string[] { row["TABSCHEMA"].ToString(), row["TABNAME"].ToString() }, null);
+						if (!cleared.Contains(owner) && owner.SelectSingleNode(CacheElem.COLUMNS) != null)
+							owner.RemoveChild(owner.SelectSingleNode(CacheElem.COLUMNS));
+						cleared.Add(owner);
+					}
+
+					string[] values = new string[keys.Length];
+					for (int i = 0; i < keys.Length; i++)
+						values[i] = row[keys[i]].ToString();
+					node = FindOrAddEntry(owner, table.TableName, keys, values, task.Objects);
+					foreach (DataColumn column in table.Columns)
+					{
+						if (column.ColumnName == CacheElem.OptionsFile)
+						{
+							((XmlElement)node).SetAttribute(column.ColumnName, row[column].ToString());
+							continue;
+						}
+						XmlNode child = node.SelectSingleNode(column.ColumnName);
+						if (child == null)
+							child = node.AppendChild(CacheDocument.CreateElement(column.ColumnName));
+						child.InnerText = row[column].ToString();
+					}
+					if (stored == null && table.TableName != CacheElem.COLUMN)
+						stored = node;
+				}
+			}
+
+			if (stored == null)
+				return null;
+			if (!StringHelper.HasValue(task.Name) || task.RelatedType != ObjectType.NONE)
+				stored = stored.ParentNode;
+
+			return new ObjectEventArgs(stored.OuterXml, task.Schema, task.Name, task.Type, task.Connection.e(), platform);
+		}
+
+		/// <summary>
+		/// The schema and name columns of the table's object type, or every column of the table when
+		/// the type has none.
+		/// </summary>
+		private string[] ObjectKeys(DataTable table, DbPlatformName platform)
+		{
+			string schemaColumn, nameColumn;
+			this.GetObjectNameColumns((ObjectType)Enum.Parse(typeof(ObjectType), table.TableName), platform, out schemaColumn, out nameColumn);
+			if (schemaColumn != null)
+				return new string[] { schemaColumn, nameColumn };
+
+			string[] keys = new string[table.Columns.Count];
+			for (int i = 0; i < keys.Length; i++)
+				keys[i] = table.Columns[i].ColumnName;
+			return keys;
+		}
+
+		/// <summary>
+		/// Returns the entry of the "&lt;TYPE&gt;S" set under parent whose key children hold the values,
+		/// adding the set (with an option-set node for objects) and the entry when they are missing.
+		/// </summary>
+		private XmlNode FindOrAddEntry(XmlNode parent, string type, string[] keys, string[] values, ObjectSet objects)
+		{
+			XmlNode set = parent.SelectSingleNode(type + "S");
+			if (set == null)
+			{
+				set = parent.AppendChild(CacheDocument.CreateElement(type + "S"));
+				if (objects != null)
+				{
+					XmlNode options = null;
+					CreateObjectSetNode(objects, ref options);
+					set.AppendChild(options);
+				}
+			}
+
+			foreach (XmlNode entry in set.SelectNodes(type))
+			{
+				int i = 0;
+				while (i < keys.Length && entry.SelectSingleNode(keys[i]) != null && entry.SelectSingleNode(keys[i]).InnerText == values[i])
+					i++;
+				if (i == keys.Length)
+					return entry;
+			}
+
+			XmlNode node = set.AppendChild(CacheDocument.CreateElement(type));
+			for (int i = 0; i < keys.Length; i++)
+				node.AppendChild(CacheDocument.CreateElement(keys[i])).InnerText = values[i];
+			return node;
 		}
 
 		static CacheManager()

@@ -443,27 +443,27 @@ namespace IBM.Data.Tools.Model
 
    switch (type)
    {
-    case ObjectType.OtTable:
+    case ObjectType.TABLE:
      sql = "drop table ";
      break;
-    case ObjectType.OtView:
+    case ObjectType.VIEW:
      sql = "drop view ";
      break;
-    case ObjectType.OtProcedure:
+    case ObjectType.PROCEDURE:
      // Outside DB2ZOS, routines are dropped by specific name.
-     if (platform != DbPlatformName.DB2ZOS)
+     if (platform != DbPlatformName.DBMS_DB2_ZOS)
       sql = "drop specific procedure ";
      else
       sql = "drop procedure ";
      break;
-    case ObjectType.OtFunction:
-     if (platform != DbPlatformName.DB2ZOS)
+    case ObjectType.FUNCTION:
+     if (platform != DbPlatformName.DBMS_DB2_ZOS)
       sql = "drop specific function ";
      else
       sql = "drop function ";
      break;
-    case ObjectType.OtAll:
-     // OtAll drops nothing. It only updates the cache, and the empty sql then makes the method
+    case ObjectType.DATABASE:
+     // DATABASE drops nothing. It only updates the cache, and the empty sql then makes the method
      // return false.
      cache.SaveObject(null, null, type, dbName);
      break;
@@ -477,7 +477,7 @@ namespace IBM.Data.Tools.Model
    IdentifierParser.QuoteIdentifier(ref quotedSchema);
    IdentifierParser.QuoteIdentifier(ref quotedName);
    // On DB2ZOS the quoted parts are trimmed before being joined as schema.name.
-   if (platform != DbPlatformName.DB2ZOS)
+   if (platform != DbPlatformName.DBMS_DB2_ZOS)
     sql = sql + quotedSchema + "." + quotedName;
    else
     sql = sql + quotedSchema.Trim() + "." + quotedName.Trim();
@@ -497,7 +497,7 @@ namespace IBM.Data.Tools.Model
   public void ExecuteBatch(string dbName)
   {
    SelectDatabase(dbName);
-   cache.SaveObject(null, null, ObjectType.OtAll, dbName);
+   cache.SaveObject(null, null, ObjectType.DATABASE, dbName);
   }
 
   public void RegisterObject(string schema, string name, ObjectType type, string dbName, DbPlatformName platform, IntPtr handle, bool cacheOnly)
@@ -525,7 +525,7 @@ namespace IBM.Data.Tools.Model
 
   public string GetSchemaObjectScript(ObjectType type, string schema, string name, bool cacheOnly, bool wait)
   {
-   string script = cache.GetNamedObjectXml(type, schema, name, this.ConnectionInfo);
+   string script = cache.GetObjectColumnsXml(type, schema, name, this.ConnectionInfo);
    if (script != null || cacheOnly)
     return script;
 
@@ -585,7 +585,7 @@ namespace IBM.Data.Tools.Model
 
   public string GetSourceText(ObjectType type, string schema, string name, string text)
   {
-   string script = cache.GetNamedSourceXml(type, schema, name, this.ConnectionInfo);
+   string script = cache.GetObjectFileName(type, schema, name, this.ConnectionInfo);
    if (script == null || script.Length == 0)
    {
     SourceTask task = StatementFactory.CreateSourceTask(type, schema, name, text, this, TaskContext, this.ConnectionInfo);
@@ -597,10 +597,10 @@ namespace IBM.Data.Tools.Model
   public string GetSourceOutput(ObjectType type, string schema, string name, string source, string dbName, out string error)
   {
    error = null;
-   // The cache lookup and user id use the connection named dbName, while the task runs on the
+   // The cache lookup and platform use the connection named dbName, while the task runs on the
    // current ConnectionInfo.
    ConnectionInfo connection = CreateConnectionInfo(dbName);
-   string script = cache.GetNamedSourceXml(type, schema, name, connection);
+   string script = cache.GetObjectFileName(type, schema, name, connection);
    if (script != null && script.Length != 0)
     return script;
 
@@ -612,7 +612,7 @@ namespace IBM.Data.Tools.Model
     return script;
 
    // Only the first result set is used to build the source XML.
-   script = cache.BuildSourceXml((DataSet)results[0], type, connection.GetUserId(), schema, name, source);
+   script = cache.WriteObjectDdlFile((DataSet)results[0], type, connection.GetPlatformName(), schema, name, source);
    return script;
   }
 
@@ -637,7 +637,7 @@ namespace IBM.Data.Tools.Model
 
   public XmlNode FindNode(string name)
   {
-   return cache.SelectNode(name);
+   return cache.FindProcedureNode(name);
   }
 
   public string GetDdlScript(ObjectType type, string schema, string name, bool wait, string dbName, string source)
@@ -648,7 +648,7 @@ namespace IBM.Data.Tools.Model
 
   public string GetDdlText(ObjectType type, string schema, string name, bool wait, string source)
   {
-   string script = cache.GetDdlXml(type, schema, name, this.ConnectionInfo, source);
+   string script = cache.LoadObjectDdl(type, schema, name, this.ConnectionInfo, source);
    if (script != null && script.Length != 0)
     return script;
 
@@ -701,9 +701,9 @@ namespace IBM.Data.Tools.Model
 
    // Only tables and views produce arguments. For any other type args stays empty, and the utility
    // task is still created with no arguments.
-   if (type == ObjectType.OtTable)
+   if (type == ObjectType.TABLE)
     args = " -d " + this.ConnectionInfo.GetDatabase() + " -t \\\"" + escapedName + "\\\" -z " + schema + " -a -e -l -x -c ";
-   else if (type == ObjectType.OtView)
+   else if (type == ObjectType.VIEW)
     args = " -d " + this.ConnectionInfo.GetDatabase() + " -v \\\"" + escapedName + "\\\" -a -e -l -x -c ";
 
    string terminator = null;
@@ -997,10 +997,10 @@ namespace IBM.Data.Tools.Model
 
     switch (type)
     {
-     case ObjectType.OtTrigger:
+     case ObjectType.TRIGGER:
       sql = "drop trigger ";
       break;
-     case ObjectType.OtIndex:
+     case ObjectType.INDEX:
       sql = "drop index ";
       break;
     }

@@ -89,6 +89,11 @@ public class ModelTester : IBM.Data.Tools.Model.NoOpHandler
    }
    public void Initialize()
    {
+      bool requested;
+      PrimaryModel = IBM.Data.Tools.Model.ModelManager.GetOrCreate(this);
+      PrimaryModel.RequestCacheValue(new TaskResultTester(), 0, null, false, out requested);
+      IBM.Data.Tools.db2vtask.TaskController.GetInstance().Wait();
+      PrimaryModel.HasChanges();
    }
 }
 }
@@ -98,13 +103,13 @@ namespace modelTest
 {
 	public class TaskResultTester : IBM.Data.Tools.db2vtask.TaskResultListener
 	{
-		public override bool HandleResult(object sender, IBM.Data.Tools.db2vtask.TaskResult result)
+		public override bool HandleTaskResult(object sender, IBM.Data.Tools.db2vtask.TaskResult result)
 		{
          System.Console.WriteLine("TaskTester client received result");
          // The XML is printed only when a result carries it.
-         if (result.a != null)
+         if (result.Data != null)
          {
-               System.Console.WriteLine(result.a.GetXml());
+               System.Console.WriteLine(result.Data.GetXml());
          }
          // Returns true for every result, whatever it contains.
          return true;
