@@ -353,8 +353,8 @@ namespace IBM.Data.Tools.Model
             else
             {
               // schema name and object name input
-              FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode);
-              FindNodeByValue(connxmlnode, nameTag, name, ref xmlnode);
+              if (!FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode) || !FindNodeByValue(connxmlnode, nameTag, name, ref xmlnode))
+                xmlnode = null;
             }
 
             if (xmlnode != null)
@@ -473,8 +473,8 @@ namespace IBM.Data.Tools.Model
             }
             else
             {
-              FindNodeByValue(connxmlnode, tabOrProc, schema, ref xmlnode);
-              FindNodeByValue(connxmlnode, procSchemaName, name, ref xmlnode);
+              if (!FindNodeByValue(connxmlnode, tabOrProc, schema, ref xmlnode) || !FindNodeByValue(connxmlnode, procSchemaName, name, ref xmlnode))
+                xmlnode = null;
             }
 
             if (xmlnode != null)
@@ -830,8 +830,8 @@ namespace IBM.Data.Tools.Model
             }
             else
             {
-              FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode);
-              FindNodeByValue(connxmlnode, nameTag, name, ref xmlnode);
+              if (!FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode) || !FindNodeByValue(connxmlnode, nameTag, name, ref xmlnode))
+                xmlnode = null;
             }
 
             if (xmlnode != null)

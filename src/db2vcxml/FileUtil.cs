@@ -113,21 +113,21 @@ namespace IBM.Data.Tools.db2vcxml
 
 		public static DataSet a(List<DB2Enumerator.DB2EnumInstance> instances)
 		{
-			DataSet ds = new DataSet(CacheElem.DBInstances);
-			DataTable table = ds.Tables.Add(CacheElem.DBInst);
-			table.Columns.Add(CacheElem.InstName);
-			foreach (DB2Enumerator.DB2EnumInstance instance in instances)
-				table.Rows.Add(instance.InstanceName);
-			return ds;
+			return List(CacheElem.DBInstances, CacheElem.DBInst, CacheElem.InstName, instances.ConvertAll(i => i.InstanceName));
 		}
 
 		public static DataSet a(List<DB2Enumerator.DB2EnumDatabase> databases)
 		{
-			DataSet ds = new DataSet(CacheElem.DBDatabases);
-			DataTable table = ds.Tables.Add(CacheElem.DBDatabase);
-			table.Columns.Add(CacheElem.DBName);
-			foreach (DB2Enumerator.DB2EnumDatabase database in databases)
-				table.Rows.Add(database.DatabaseName);
+			return List(CacheElem.DBDatabases, CacheElem.DBDatabase, CacheElem.DBName, databases.ConvertAll(d => d.DatabaseName));
+		}
+
+		private static DataSet List(string setName, string tableName, string columnName, List<string> names)
+		{
+			DataSet ds = new DataSet(setName);
+			DataTable table = ds.Tables.Add(tableName);
+			table.Columns.Add(columnName);
+			foreach (string name in names)
+				table.Rows.Add(name);
 			return ds;
 		}
 	}

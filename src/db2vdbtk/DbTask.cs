@@ -64,7 +64,7 @@ namespace IBM.Data.Tools.db2vdbtk
 		public virtual ArrayList Execute(out string error)
 		{
 			ArrayList results = new ArrayList();
-			error = null;
+			error = "";
 			try
 			{
 				results.Add(Fill());
@@ -259,7 +259,6 @@ namespace IBM.Data.Tools.db2vdbtk
 	public class SqlTask : DbTask
 	{
 		internal string Sql;
-		internal string Options;
 
 		protected override DataSet Fill()
 		{
@@ -283,7 +282,6 @@ namespace IBM.Data.Tools.db2vdbtk
 		internal string Utility;
 		internal string Arguments;
 		internal string OutputOption;
-		internal string Source;
 
 		protected override DataSet Fill()
 		{
@@ -358,7 +356,7 @@ namespace IBM.Data.Tools.db2vdbtk
 		public override ArrayList Execute(out string error)
 		{
 			ArrayList results = new ArrayList();
-			error = null;
+			error = "";
 			foreach (DbTask task in Tasks)
 			{
 				ArrayList taskResults = task.Execute(out error);

@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.db2vdbtk
 
 		public SqlTask CreateSqlTask(string sql, string options, ITaskListener listener, TaskController controller, ConnectionInfo connection)
 		{
-			return new SqlTask { Sql = sql, Options = options, Listener = listener, Controller = controller, Connection = connection };
+			return new SqlTask { Sql = sql, Listener = listener, Controller = controller, Connection = connection };
 		}
 
 		public CatalogTask CreateCatalogTask(string schema, string name, ObjectType type, string dbName, DbPlatformName platform, IntPtr handle, string sql, ITaskListener listener, TaskController controller, ConnectionInfo connection)
@@ -67,7 +67,7 @@ namespace IBM.Data.Tools.db2vdbtk
 
 		public DdlUtilityTask CreateDdlUtilityTask(ObjectType type, string schema, string name, ITaskListener listener, TaskController controller, ConnectionInfo connection, string utility, string args, string outputOption, string source)
 		{
-			return new DdlUtilityTask { Type = type, Schema = schema, Name = name, Utility = utility, Arguments = args, OutputOption = outputOption, Source = source, Listener = listener, Controller = controller, Connection = connection };
+			return new DdlUtilityTask { Type = type, Schema = schema, Name = name, Utility = utility, Arguments = args, OutputOption = outputOption, Listener = listener, Controller = controller, Connection = connection };
 		}
 
 		public CacheTask CreateCacheTask(int mode, string key, ITaskListener listener, TaskController controller)
