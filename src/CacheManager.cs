@@ -2123,9 +2123,12 @@ namespace IBM.Data.Tools.Model
 					{
 						owner = FindOrAddEntry(conn, task.Type.ToString(), new string[] { schemaColumn, nameColumn },
 							new string[] { row["TABSCHEMA"].ToString(), row["TABNAME"].ToString() }, null);
-						if (!cleared.Contains(owner) && owner.SelectSingleNode(CacheElem.COLUMNS) != null)
-							owner.RemoveChild(owner.SelectSingleNode(CacheElem.COLUMNS));
-						cleared.Add(owner);
+						if (!cleared.Contains(owner))
+						{
+							cleared.Add(owner);
+							if (owner.SelectSingleNode(CacheElem.COLUMNS) != null)
+								owner.RemoveChild(owner.SelectSingleNode(CacheElem.COLUMNS));
+						}
 					}
 
 					string[] values = new string[keys.Length];

@@ -32,7 +32,9 @@ namespace VSCache
 
 		private void AddOption(XmlNode options, string name, string value)
 		{
-			options.AppendChild(master.CreateElement(name)).InnerText = value;
+			XmlNode option = options.AppendChild(master.CreateElement(name));
+			if (value.Length != 0)
+				option.InnerText = value;
 		}
 
 		public void SaveToFileSystemSync()
