@@ -250,15 +250,13 @@ namespace IBM.Data.Tools.Model
 
 		/// <summary>
 		/// Loads the user options first and the connection cache second. CacheDocument is replaced
-		/// by a new empty document before anything is read. The result reflects the cache step, or
+		/// by a new empty document before the cache is read. The result reflects the cache step, or
 		/// the options step when the cache step is skipped. Any exception yields false.
 		/// </summary>
 		internal bool TryLoadCache()
 		{
 			bool ret = false;
 			string regFile;
-
-			CacheDocument = new XmlDocument();
 
 			try
 			{
@@ -333,10 +331,11 @@ namespace IBM.Data.Tools.Model
 				}
 
 				// When a cache path is already known, the method returns true here without reading
-				// the cache file.
+				// the cache file, and the loaded document stays as it is.
 				if (cacheFilePath != null && cacheFilePath.Length != 0)
 					return true;
 
+				CacheDocument = new XmlDocument();
 				cacheFilePath = FileUtil.getDefaultCacheLocation(true);
 				if (File.Exists(cacheFilePath))
 				{
@@ -1065,7 +1064,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
+			DbObjectSearch.ChooseQuoteChar(connInfo.e(), ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + connInfo.e() + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1090,7 +1089,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1213,8 +1212,8 @@ namespace IBM.Data.Tools.Model
 		}
 
 		/// <summary>
-		/// Deletes the named connection and then the server-files folder. That folder comes from
-		/// the last selected connection, not from name.
+		/// Deletes the named connection and then the server-files folder of the last selected
+		/// connection. Nothing is deleted when name is not found.
 		/// </summary>
 		internal void RemoveConnection(string name)
 		{
@@ -1225,9 +1224,10 @@ namespace IBM.Data.Tools.Model
 			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
-			if (dbconn != null)
-				dbconn.ParentNode.RemoveChild(dbconn);
+			if (dbconn == null)
+				return;
 
+			dbconn.ParentNode.RemoveChild(dbconn);
 			ClearServerFiles();
 		}
 
@@ -1268,7 +1268,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn;
 
 			tmpname = "\"";
-			DbObjectSearch.ChooseQuoteChar(this.connectionName, ref tmpname);
+			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
@@ -1632,13 +1632,14 @@ namespace IBM.Data.Tools.Model
 				&& CacheDocument != null && CacheDocument.OuterXml != null && CacheDocument.OuterXml.Length != 0)
 			{
 				val = null;
-				// The passwords are taken out of CacheDocument itself, so the in-memory cache no
-				// longer holds them after saving.
+				// The passwords are taken out of CacheDocument for the file and put back once it
+				// is written, so the in-memory cache keeps them.
 				ConnectionNodeMapper.a(ref CacheDocument, out val);
 				CacheDocument.Save(cacheFilePath);
 
 				if (val != null && val.Length != 0)
 				{
+					ConnectionNodeMapper.a(val, ref CacheDocument);
 					chrfilePath = FileUtil.getDefaultCacheLocation(false) + "\\passwords.txt";
 					ret = PasswordStore.a(chrfilePath, val);
 				}
@@ -2085,15 +2086,19 @@ namespace IBM.Data.Tools.Model
 		/// <summary>
 		/// Puts the rows of a task result under the task's connection: each table is named after its
 		/// object type and each row replaces the cached entry with the same schema and name. COLUMN
-		/// rows replace the COLUMNS of their object. ServerName of the result carries the stored XML:
-		/// the object element for a named task, otherwise the whole set element.
+		/// rows replace the COLUMNS of their object. A set result (no name, or related objects under
+		/// their parent) leaves its set holding just its rows. ServerName of the result carries the
+		/// stored XML: the object element for a named task, otherwise the whole set element; for the
+		/// DDL utility it carries the DDL document. A routine's source is also written to its file.
 		/// </summary>
 		internal ObjectEventArgs StoreResult(DbTask task, DataSet ds)
 		{
 			string schemaColumn, nameColumn;
 			XmlNode conn, parent, owner, node, stored = null;
-			ArrayList cleared = new ArrayList();
+			ArrayList cleared = new ArrayList(), stale = new ArrayList();
 			CacheTask cacheTask = task as CacheTask;
+			DdlUtilityTask utilityTask = task as DdlUtilityTask;
+			bool isSet = !StringHelper.HasValue(task.Name) || task.RelatedType != ObjectType.NONE;
 
 			if (cacheTask != null)
 				return new ObjectEventArgs(GetCacheValueForMode(cacheTask.Mode, cacheTask.Key), null, cacheTask.Key,
@@ -2107,14 +2112,24 @@ namespace IBM.Data.Tools.Model
 			this.GetObjectNameColumns(task.Type, platform, out schemaColumn, out nameColumn);
 			parent = conn;
 			if (task.RelatedType != ObjectType.NONE)
-				parent = FindOrAddEntry(conn, task.Type.ToString(), new string[] { schemaColumn, nameColumn },
-					new string[] { task.Schema, task.Name }, null);
+			{
+				string[] parentKeys = new string[] { schemaColumn, nameColumn };
+				string[] parentValues = new string[] { task.Schema, task.Name };
+				parent = ds.Tables[0].Rows.Count == 0 ? FindEntry(conn, task.Type.ToString(), parentKeys, parentValues)
+					: FindOrAddEntry(conn, task.Type.ToString(), parentKeys, parentValues, null);
+				if (parent == null)
+					return null;
+			}
 
 			foreach (DataTable table in ds.Tables)
 			{
 				string[] keys = new string[] { "COLNAME" };
 				if (table.TableName != CacheElem.COLUMN)
 					keys = ObjectKeys(table, platform);
+				XmlNode set = parent.SelectSingleNode(table.TableName + "S");
+				if (isSet && set != null)
+					foreach (XmlNode entry in set.SelectNodes(table.TableName))
+						stale.Add(entry);
 
 				foreach (DataRow row in table.Rows)
 				{
@@ -2135,6 +2150,7 @@ namespace IBM.Data.Tools.Model
 					for (int i = 0; i < keys.Length; i++)
 						values[i] = row[keys[i]].ToString();
 					node = FindOrAddEntry(owner, table.TableName, keys, values, task.Objects);
+					stale.Remove(node);
 					foreach (DataColumn column in table.Columns)
 					{
 						if (column.ColumnName == CacheElem.OptionsFile)
@@ -2152,12 +2168,17 @@ namespace IBM.Data.Tools.Model
 				}
 			}
 
+			foreach (XmlNode entry in stale)
+				entry.ParentNode.RemoveChild(entry);
 			if (stored == null)
 				return null;
-			if (!StringHelper.HasValue(task.Name) || task.RelatedType != ObjectType.NONE)
+			if (isSet)
 				stored = stored.ParentNode;
+			if (task is SourceTask)
+				WriteObjectDdlFile(ds, task.Type, platform, task.Schema, task.Name, null);
 
-			return new ObjectEventArgs(stored.OuterXml, task.Schema, task.Name, task.Type, task.Connection.e(), platform);
+			string xml = utilityTask == null ? stored.OuterXml : LoadObjectDdl(task.Type, task.Schema, task.Name, task.Connection, utilityTask.Source);
+			return new ObjectEventArgs(xml, task.Schema, task.Name, task.Type, task.Connection.e(), platform);
 		}
 
 		/// <summary>
@@ -2183,6 +2204,10 @@ namespace IBM.Data.Tools.Model
 		/// </summary>
 		private XmlNode FindOrAddEntry(XmlNode parent, string type, string[] keys, string[] values, ObjectSet objects)
 		{
+			XmlNode node = FindEntry(parent, type, keys, values);
+			if (node != null)
+				return node;
+
 			XmlNode set = parent.SelectSingleNode(type + "S");
 			if (set == null)
 			{
@@ -2195,7 +2220,18 @@ namespace IBM.Data.Tools.Model
 				}
 			}
 
-			foreach (XmlNode entry in set.SelectNodes(type))
+			node = set.AppendChild(CacheDocument.CreateElement(type));
+			for (int i = 0; i < keys.Length; i++)
+				node.AppendChild(CacheDocument.CreateElement(keys[i])).InnerText = values[i];
+			return node;
+		}
+
+		/// <summary>
+		/// The entry of the "&lt;TYPE&gt;S" set under parent whose key children hold the values, or null.
+		/// </summary>
+		private XmlNode FindEntry(XmlNode parent, string type, string[] keys, string[] values)
+		{
+			foreach (XmlNode entry in parent.SelectNodes(type + "S/" + type))
 			{
 				int i = 0;
 				while (i < keys.Length && entry.SelectSingleNode(keys[i]) != null && entry.SelectSingleNode(keys[i]).InnerText == values[i])
@@ -2203,11 +2239,7 @@ namespace IBM.Data.Tools.Model
 				if (i == keys.Length)
 					return entry;
 			}
-
-			XmlNode node = set.AppendChild(CacheDocument.CreateElement(type));
-			for (int i = 0; i < keys.Length; i++)
-				node.AppendChild(CacheDocument.CreateElement(keys[i])).InnerText = values[i];
-			return node;
+			return null;
 		}
 
 		static CacheManager()

@@ -1054,6 +1054,7 @@ namespace IBM.Data.Tools.Model
   public string GetRelatedScript(ObjectType type, ObjectType relatedType, string schema, string name, ObjectSet objects, string dbName)
   {
    string script = null;
+   SelectDatabase(dbName);
    try
    {
     ObjectSetDdlTask task = StatementFactory.CreateObjectSetDdlTask(type, relatedType, schema, name, objects, this, TaskContext, this.ConnectionInfo);

@@ -35,6 +35,12 @@ namespace ModelTests
 			Assert.True(model.HasChanges());
 			Assert.DoesNotContain("pw1", File.ReadAllText(Fresh.File("userCache.xml")));
 			Assert.Contains("pw2", File.ReadAllText(Fresh.File("passwords.txt")));
+			Assert.Equal("pw1", model.CreateConnectionInfo("LUW").GetPassword());
+			model.GetObjectNameFor(new ConnectionInfo("C3", DbPlatformName.DBMS_DB2_LUW, "sample", "host3", "user3", "pw3"), new ObjectSet());
+			Assert.True(model.HasChanges());
+			Assert.Contains("pw1", File.ReadAllText(Fresh.File("passwords.txt")));
+			Assert.True(model.Save());
+			Assert.Equal(3, model.GetRoutineList().Count);
 
 			ModelManager second = new ModelManager();
 			Assert.True(second.Save());
@@ -97,6 +103,12 @@ namespace ModelTests
 			Assert.Contains("DBALIAS=\"OTHER\"", model.ResolveSchema("LUW", false));
 			Assert.Contains("DBPLATFORMVERSION=\"V9\"", model.ResolveSchema("LUW", false));
 			Assert.Equal(DbPlatformName.DBMS_DB2_ZOS, model.CreateConnectionInfo("LUW").GetPlatformName());
+
+			model.GetObjectNameFor(new ConnectionInfo("BAR\"Q", DbPlatformName.DBMS_DB2_LUW, "q1", "host3", "user3", "pw3"), new ObjectSet());
+			model.SaveConnection(new ConnectionInfo("BAR\"Q", DbPlatformName.DBMS_DB2_LUW, "q2", "host3", "user3", "pw3"));
+			Assert.NotNull(model.GetConnectionName("BAR\"Q", new ConnectionInfo("BAR\"Q", DbPlatformName.DBMS_DB2_LUW, "q3", "host3", "user3", "pw3")));
+			model.SaveNames("BAR\"Q", "q4");
+			Assert.Equal("q4", model.CreateConnectionInfo("BAR\"Q").GetDatabase());
 		}
 
 		[Fact]
@@ -105,6 +117,9 @@ namespace ModelTests
 			ModelManager model = TwoConnections();
 			Directory.CreateDirectory(Fresh.File("server_files\\LUW"));
 			File.WriteAllText(Fresh.File("server_files\\LUW\\a.sql"), "x");
+			model.SetDatabaseName("LUW");
+			model.RemoveEntry("NOPE");
+			Assert.True(Directory.Exists(Fresh.File("server_files\\LUW")));
 
 			model.RemoveEntry("LUW");
 			Assert.Null(model.CreateConnectionInfo("LUW"));

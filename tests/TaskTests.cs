@@ -31,7 +31,7 @@ namespace ModelTests
 			string stored = handler.Stored();
 			Assert.Contains("<TABNAME>EMPV</TABNAME>", stored);
 			Assert.Contains("<PROCNAME>RAISE</PROCNAME>", stored);
-			Assert.Contains("<VIEWS>", model.GetObjectScript(ObjectType.VIEW, null, true, false));
+			Assert.Contains("<TEXT>", model.GetObjectScript(ObjectType.VIEW, null, true, false));
 		}
 
 		[Fact]
@@ -44,8 +44,9 @@ namespace ModelTests
 
 			string tables = model.GetObjectQuery(ObjectType.TABLE, objects, false, true);
 			Assert.Contains("<TABNAME>EMPLOYEE</TABNAME>", tables);
-			Assert.DoesNotContain("<TABNAME>EMP</TABNAME>", tables);
 			Assert.Contains("TABNAME=\"EMPL%\"", tables);
+			Assert.Contains("<TABNAME>EMP</TABNAME>", model.GetObjectQuery(ObjectType.TABLE, null, false, true));
+			Assert.DoesNotContain("<TABNAME>EMP</TABNAME>", model.GetObjectQuery(ObjectType.TABLE, objects, false, true));
 		}
 
 		[Fact]
@@ -71,7 +72,13 @@ namespace ModelTests
 			string error;
 			string name = SpecificName(model.GetObjectScript(ObjectType.PROCEDURE, null, false, true), "RAISE");
 
-			string file = model.GetSourceOutput(ObjectType.PROCEDURE, "ADMIN", name, null, "A", out error);
+			Assert.Null(model.GetSourceText(ObjectType.PROCEDURE, "ADMIN", name, null));
+			TaskController.GetInstance().Wait();
+			string file = model.GetSourceScript(ObjectType.PROCEDURE, "ADMIN", name, null, "A");
+			Assert.Contains("CREATE OR REPLACE PROCEDURE \"ADMIN\".\"RAISE\"", File.ReadAllText(file));
+			File.Delete(file);
+
+			file = model.GetSourceOutput(ObjectType.PROCEDURE, "ADMIN", name, null, "A", out error);
 			Assert.Contains("server_files/A/PROCEDURES", file);
 			Assert.Contains("CREATE OR REPLACE PROCEDURE \"ADMIN\".\"RAISE\"", File.ReadAllText(file));
 			Assert.Equal(file, model.GetOutputScript(ObjectType.PROCEDURE, "ADMIN", null, name, "A", out error));
@@ -81,14 +88,21 @@ namespace ModelTests
 		[Fact]
 		public void RelatedObjectsComeWithTheirDdl()
 		{
-			ModelManager model = Fresh.Connected(null, "A");
+			ModelManager model = Fresh.Connected(null, "B", "A");
+			Assert.Equal("", Fresh.Run(model, "CREATE INDEX \"IX3\" ON \"ADMIN\".\"EMP\" (\"EMPNO\", \"NAME\");"));
 
 			string indexes = model.GetRelatedScript(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "EMP", null, "A");
 			Assert.Contains("CREATE INDEX \"EMPIX\"", indexes);
+			Assert.Equal("A", model.GetDataConnection().e());
 			string triggers = model.GetCombinedText(ObjectType.TABLE, ObjectType.TRIGGER, "ADMIN", "EMP", null, null);
 			Assert.Contains("CREATE TRIGGER \"EMPTRG\"", triggers);
 			Assert.Equal(indexes, model.GetCombinedText(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "EMP", null,
 				"//DATACONNECTION[@DBCONNNAME='A']/TABLES/TABLE[TABNAME='EMP']/INDEXS"));
+
+			Assert.Equal("", Fresh.Run(model, "DROP INDEX \"ADMIN\".\"IX3\";"));
+			Assert.DoesNotContain("IX3", model.GetRelatedScript(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "EMP", null, "A"));
+			model.GetRelatedScript(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "NOSUCH", null, "A");
+			Assert.DoesNotContain("NOSUCH", model.GetXml());
 		}
 
 		[Fact]
@@ -176,25 +190,29 @@ namespace ModelTests
 			Assert.Equal("", output);
 			model.BuildOutput("SELEC 1", "", null, out output);
 			Assert.Contains("syntax error", output);
+			model.BuildAndRun("SELEC 1", "", listener);
+			TaskController.GetInstance().Wait();
+			Assert.Null(listener.Results[1]);
 		}
 
 		[Fact]
 		public void DdlComesFromTheUtilityAndThenFromTheCache()
 		{
-			ModelManager model = Fresh.Connected(null, "A");
+			Recorder handler = new Recorder();
+			ModelManager model = Fresh.Connected(handler, "A");
 			UserSettingsStore.a().DocumentElement[UserSettingsStore.StatementTerminator].InnerText = "@";
 
-			string stored = model.GetDdlScript(ObjectType.TABLE, "ADMIN", "EMP", true, "A", "<DDLOPTIONS />");
-			string file = Regex.Match(stored, "OPTIONSFILE=\"([^\"]+)\"").Groups[1].Value;
+			string ddl = model.GetDdlScript(ObjectType.TABLE, "ADMIN", "EMP", true, "A", "<DDLOPTIONS />");
+			string file = Regex.Match(model.GetXml(), "OPTIONSFILE=\"([^\"]+)\"").Groups[1].Value;
 			Assert.Contains("DDLOUTPUT", file);
 			Assert.Contains("CREATE TABLE \"ADMIN\".\"EMP\"", File.ReadAllText(file));
 
-			string ddl = model.GetDdlText(ObjectType.TABLE, "ADMIN", "EMP", true, "<DDLOPTIONS />");
+			Assert.Equal(ddl, model.GetDdlText(ObjectType.TABLE, "ADMIN", "EMP", true, "<DDLOPTIONS />"));
 			Assert.StartsWith("<DDLOPTIONS><DDLCONTENTS>", ddl);
 			Assert.Contains(")@", ddl);
 			Assert.Contains("<DDL_OBJECTTYPE>TABLE</DDL_OBJECTTYPE><DATACONNECTION DBCONNNAME=\"A\"", ddl);
-			Assert.Contains("OPTIONSFILE", model.GetDdlText(ObjectType.VIEW, "ADMIN", "EMPV", true, "<DDLOPTIONS />"));
-			Assert.Contains("CREATE VIEW \"ADMIN\".\"EMPV\"", model.GetDdlText(ObjectType.VIEW, "ADMIN", "EMPV", true, "<DDLOPTIONS />"));
+			model.GetDdlText(ObjectType.VIEW, "ADMIN", "EMPV", false, "<DDLOPTIONS />");
+			Assert.Contains("CREATE VIEW \"ADMIN\".\"EMPV\"", handler.Stored());
 		}
 
 		[Fact]

@@ -15,8 +15,9 @@ namespace IBM.Data.Tools.db2vdbtk
 	/// <summary>
 	/// A database task. Execute runs it at once and returns its result DataSets; Run queues it on the
 	/// task controller, which hands each DataSet to the listener and the observers with the task as
-	/// sender. Catalog tasks read the server's SYSCAT views: each result table is named after its
-	/// object type (or COLUMN) and its columns after the catalog.
+	/// sender, or one result with no data when the task failed. Catalog tasks read the server's
+	/// SYSCAT views: each result table is named after its object type (or COLUMN) and its columns
+	/// after the catalog.
 	/// </summary>
 	public abstract class DbTask
 	{
@@ -46,7 +47,7 @@ namespace IBM.Data.Tools.db2vdbtk
 			string error;
 			ArrayList results = Execute(out error);
 			if (results == null)
-				return;
+				results = new ArrayList { null };
 
 			foreach (DataSet ds in results)
 			{
@@ -275,13 +276,14 @@ namespace IBM.Data.Tools.db2vdbtk
 
 	/// <summary>
 	/// Runs a DDL utility into a new file of the output folder that the user options name, and
-	/// reports the object with that file as its OPTIONSFILE.
+	/// reports the object with that file as its OPTIONSFILE; Source is the caller's options XML.
 	/// </summary>
 	public class DdlUtilityTask : DbTask
 	{
 		internal string Utility;
 		internal string Arguments;
 		internal string OutputOption;
+		internal string Source;
 
 		protected override DataSet Fill()
 		{

@@ -67,7 +67,7 @@ namespace IBM.Data.Tools.db2vdbtk
 
 		public DdlUtilityTask CreateDdlUtilityTask(ObjectType type, string schema, string name, ITaskListener listener, TaskController controller, ConnectionInfo connection, string utility, string args, string outputOption, string source)
 		{
-			return new DdlUtilityTask { Type = type, Schema = schema, Name = name, Utility = utility, Arguments = args, OutputOption = outputOption, Listener = listener, Controller = controller, Connection = connection };
+			return new DdlUtilityTask { Type = type, Schema = schema, Name = name, Utility = utility, Arguments = args, OutputOption = outputOption, Source = source, Listener = listener, Controller = controller, Connection = connection };
 		}
 
 		public CacheTask CreateCacheTask(int mode, string key, ITaskListener listener, TaskController controller)
