@@ -412,8 +412,7 @@ namespace IBM.Data.Tools.Model
 
 		/// <summary>
 		/// Replaces the whole cache with a new document that holds only the named connection copied
-		/// from chartodoc. No header or declaration is written here. This serverFilesPath is built
-		/// from cacheFilePath itself, not from its folder.
+		/// from chartodoc. No header or declaration is written here.
 		/// </summary>
 		internal void ImportConnection(XmlDocument chartodoc, string name, out ConnectionInfo connInfo)
 		{
@@ -445,7 +444,7 @@ namespace IBM.Data.Tools.Model
 			currentConnectionPath = xpath;
 			this.connectionName = name;
 			FileUtil.fixNameToFileFriendly(ref name);
-			serverFilesPath = cacheFilePath + "\\server_files\\" + name;
+			serverFilesPath = FileUtil.getDefaultCacheLocation(false) + "\\server_files\\" + name;
 		}
 
 		/// <summary>

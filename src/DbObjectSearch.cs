@@ -440,10 +440,10 @@ namespace IBM.Data.Tools.Model
 
         string xxx = objectType.ToString();
 
-        // With no name, the object-name prefix is tested against the schema text, and the selected
-        // nodes are COLUMN elements below each matching object.
+        // With no name, the schema prefix alone is tested, and the selected nodes are COLUMN
+        // elements below each matching object.
         if (!StringHelper.HasValue(name))
-          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", procSchemaName, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
+          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", tabOrProc, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
         else
           strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", procSchemaName, ",", singlequote, name, singlequote, ") and starts-with(", tabOrProc, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
 
@@ -469,7 +469,7 @@ namespace IBM.Data.Tools.Model
             {
               // The candidates here are COLUMN nodes, so the exact check looks for these tags
               // below the column element.
-              FindNodeByValue(connxmlnode, procSchemaName, schema, ref xmlnode);
+              FindNodeByValue(connxmlnode, tabOrProc, schema, ref xmlnode);
             }
             else
             {
@@ -907,6 +907,8 @@ namespace IBM.Data.Tools.Model
           strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[", procSchemaName, "=", namequote, name, namequote, " and ", tabOrProc, "=", schemaquote, schema, schemaquote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
         else if (!StringHelper.HasValue(schema) && StringHelper.HasValue(name) && StringHelper.HasValue(column))
           strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[", procSchemaName, "=", namequote, name, namequote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
+        else
+          return retval;
 
         // cache
         ModelManager cache;

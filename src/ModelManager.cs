@@ -82,15 +82,16 @@ namespace IBM.Data.Tools.Model
 
   public string GetDataConnectionXml(string dbConnName)
   {
-   string ret_str, xpath;
+   string ret_str, xpath, quote;
    XmlNode dbNode;
 
    ret_str = "";
    if (cache != null)
    {
-    // dbConnName is placed inside double quotes in the XPath literal. A name that contains a
-    // double quote therefore breaks the expression.
-    xpath = "DATACONNECTIONS/DATACONNECTION[@DBCONNNAME=\"" + dbConnName + "\"]";
+    // A name that contains a double quote is placed inside single quotes in the XPath literal.
+    quote = "\"";
+    DbObjectSearch.ChooseQuoteChar(dbConnName, ref quote);
+    xpath = "DATACONNECTIONS/DATACONNECTION[@DBCONNNAME=" + quote + dbConnName + quote + "]";
     dbNode = CacheManager.CacheDocument.SelectSingleNode(xpath);
     if (dbNode != null)
     {
@@ -129,11 +130,15 @@ namespace IBM.Data.Tools.Model
    if (name.Length == 0)
     return;
 
-   // DatabaseName changes only when the cache knows the connection. An unknown name leaves both
-   // fields as set by the lookup, with ConnectionInfo possibly null.
-   cache.SelectConnection(name, out this.ConnectionInfo);
-   if (this.ConnectionInfo != null)
+   // DatabaseName and ConnectionInfo change only when the cache knows the connection. An unknown
+   // name leaves both, and the cache's selection, as they were.
+   ConnectionInfo info;
+   cache.SelectConnection(name, out info);
+   if (info != null)
+   {
+    this.ConnectionInfo = info;
     DatabaseName = name;
+   }
   }
 
   private void SelectDatabase(string name)
@@ -277,8 +282,7 @@ namespace IBM.Data.Tools.Model
   public string GetObjectText(ObjectType type, ObjectSet objects, bool wait)
   {
    string script = null;
-   // Any exception is swallowed and the cached or error text gathered so far is returned. The DDL
-   // returned by a waited task is not read here.
+   // An exception's message is returned in place of a script, as an error text is.
    try
    {
     script = cache.GetObjectXml(type, objects);
@@ -288,14 +292,17 @@ namespace IBM.Data.Tools.Model
      if (wait)
      {
       string error = null;
-      ((DbTask)task).Execute(out error);
+      ArrayList results = ((DbTask)task).Execute(out error);
       if (error != null && error.Length != 0)
        script = error;
+      else
+       script = ScriptFromResults((DbTask)task, results);
      }
     }
    }
-   catch (Exception)
+   catch (Exception e)
    {
+    script = e.Message;
    }
    return script;
   }
@@ -354,9 +361,12 @@ namespace IBM.Data.Tools.Model
        script = text;
      }
     }
+    else if (StringHelper.HasValue(error))
+     script = error;
    }
-   catch (Exception)
+   catch (Exception e)
    {
+    script = e.Message;
    }
    return script;
   }
@@ -597,9 +607,11 @@ namespace IBM.Data.Tools.Model
   public string GetSourceOutput(ObjectType type, string schema, string name, string source, string dbName, out string error)
   {
    error = null;
-   // The cache lookup and platform use the connection named dbName, while the task runs on the
-   // current ConnectionInfo.
+   // The cache lookup and platform use the connection named dbName, or the current ConnectionInfo
+   // when the cache has no such connection. The task runs on the current ConnectionInfo.
    ConnectionInfo connection = CreateConnectionInfo(dbName);
+   if (connection == null)
+    connection = this.ConnectionInfo;
    string script = cache.GetObjectFileName(type, schema, name, connection);
    if (script != null && script.Length != 0)
     return script;
@@ -658,11 +670,9 @@ namespace IBM.Data.Tools.Model
    int pos;
    int start = 0;
 
-   // The loop condition is "> 0", so a backslash at index 0 is never examined, and the scan stops
-   // at the first such position. A trailing backslash is doubled; one followed by a quote or
-   // another backslash also gets a backslash inserted in front. For example, a name of a\"b
-   // becomes a\\\"b.
-   while ((pos = escapedName.IndexOf('\\', start)) > 0)
+   // A trailing backslash is doubled; one followed by a quote or another backslash also gets a
+   // backslash inserted in front. For example, a name of a\"b becomes a\\\"b.
+   while ((pos = escapedName.IndexOf('\\', start)) >= 0)
    {
     if (pos + 1 == escapedName.Length)
     {
@@ -684,7 +694,7 @@ namespace IBM.Data.Tools.Model
    start = 0;
    // Each single quote is doubled by inserting another quote before it. start moves two past the
    // match so the inserted quote is not found again. For example, O'x becomes O''x.
-   while ((pos = escapedName.IndexOf('\'', start)) > 0)
+   while ((pos = escapedName.IndexOf('\'', start)) >= 0)
    {
     escapedName = escapedName.Insert(pos, "'");
     start = pos + 2;
@@ -692,8 +702,8 @@ namespace IBM.Data.Tools.Model
 
    start = 0;
    // Each double quote is prefixed with a backslash so it survives inside the \" delimiters built
-   // below. A quote at index 0 is skipped because of the "> 0" test.
-   while ((pos = escapedName.IndexOf('"', start)) > 0)
+   // below.
+   while ((pos = escapedName.IndexOf('"', start)) >= 0)
    {
     escapedName = escapedName.Insert(pos, "\\");
     start = pos + 2;
@@ -702,15 +712,15 @@ namespace IBM.Data.Tools.Model
    // Only tables and views produce arguments. For any other type args stays empty, and the utility
    // task is still created with no arguments.
    if (type == ObjectType.TABLE)
-    args = " -d " + this.ConnectionInfo.GetDatabase() + " -t \\\"" + escapedName + "\\\" -z " + schema + " -a -e -l -x -c ";
+    args = " -d " + this.ConnectionInfo.GetDatabase() + " -t \\\"" + escapedName + "\\\" -z \"" + schema + "\" -a -e -l -x -c ";
    else if (type == ObjectType.VIEW)
     args = " -d " + this.ConnectionInfo.GetDatabase() + " -v \\\"" + escapedName + "\\\" -a -e -l -x -c ";
 
    string terminator = null;
    // The user's statement terminator, when one is stored and non-empty, is passed to the utility
-   // as " -td <terminator>".
+   // as " -td \"<terminator>\"".
    if (UserSettingsStore.TryGetStatementTerminator(out terminator) && StringHelper.HasValue(terminator))
-    args = args + " -td " + terminator;
+    args = args + " -td \"" + terminator + "\"";
 
    DdlUtilityTask task = StatementFactory.CreateDdlUtilityTask(type, schema, name, this, TaskContext, this.ConnectionInfo, utility, args, "DDLOUTPUT", source);
    if (!wait)
@@ -981,8 +991,9 @@ namespace IBM.Data.Tools.Model
     if (task != null)
      ((DbTask)task).Execute(out output);
    }
-   catch (Exception)
+   catch (Exception e)
    {
+    output = e.Message;
    }
   }
 

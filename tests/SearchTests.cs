@@ -58,9 +58,9 @@ namespace ModelTests
 			ArrayList hits;
 
 			Assert.True(model.FindObjects("ADMIN", "A", Tables, out hits));
-			Assert.Equal("EMPLOYEE,EMP,", Names(hits));
+			Assert.Equal("NAME,EMPNO,EMPLOYEE,EMP,", Names(hits));
 			Assert.True(model.FindObjects("EMP", "A", Tables, out hits));
-			Assert.Equal("NAME,EMPNO,", Names(hits));
+			Assert.Empty(hits);
 			Assert.True(model.FindObjects("ADMIN.EMP", "A", Tables, out hits));
 			Assert.Equal("NAME,EMPNO,", Names(hits));
 		}

@@ -32,6 +32,7 @@ namespace ModelTests
 			Assert.Contains("<TABNAME>EMPV</TABNAME>", stored);
 			Assert.Contains("<PROCNAME>RAISE</PROCNAME>", stored);
 			Assert.Contains("<TEXT>", model.GetObjectScript(ObjectType.VIEW, null, true, false));
+			Assert.Contains("<FUNCNAME>BONUS</FUNCNAME>", model.GetScriptFor(ObjectType.FUNCTION, null, "A", true));
 		}
 
 		[Fact]
@@ -83,6 +84,14 @@ namespace ModelTests
 			Assert.Contains("CREATE OR REPLACE PROCEDURE \"ADMIN\".\"RAISE\"", File.ReadAllText(file));
 			Assert.Equal(file, model.GetOutputScript(ObjectType.PROCEDURE, "ADMIN", null, name, "A", out error));
 			Assert.Equal("RAISE", model.FindNode(file).SelectSingleNode("PROCNAME").InnerText);
+
+			string folder = Path.GetDirectoryName(file);
+			File.Delete(file);
+			file = model.GetSourceOutput(ObjectType.PROCEDURE, "ADMIN", name, null, "", out error);
+			Assert.Equal(folder, Path.GetDirectoryName(file));
+			File.Delete(file);
+			file = model.ForDatabase("A").GetSourceOutput(ObjectType.PROCEDURE, "ADMIN", name, null, "A", out error);
+			Assert.Equal(folder, Path.GetDirectoryName(file));
 		}
 
 		[Fact]
@@ -208,6 +217,7 @@ namespace ModelTests
 			Assert.Contains("CREATE TABLE \"ADMIN\".\"EMP\"", File.ReadAllText(file));
 
 			Assert.Equal(ddl, model.GetDdlText(ObjectType.TABLE, "ADMIN", "EMP", true, "<DDLOPTIONS />"));
+			Assert.Equal(ddl, model.GetDdlScript(ObjectType.TABLE, "ADMIN", "EMP", true, "NOPE", "<DDLOPTIONS />"));
 			Assert.StartsWith("<DDLOPTIONS><DDLCONTENTS>", ddl);
 			Assert.Contains(")@", ddl);
 			Assert.Contains("<DDL_OBJECTTYPE>TABLE</DDL_OBJECTTYPE><DATACONNECTION DBCONNNAME=\"A\"", ddl);
