@@ -82,16 +82,13 @@ namespace IBM.Data.Tools.Model
 
   public string GetDataConnectionXml(string dbConnName)
   {
-   string ret_str, xpath, quote;
+   string ret_str, xpath;
    XmlNode dbNode;
 
    ret_str = "";
    if (cache != null)
    {
-    // A name that contains a double quote is placed inside single quotes in the XPath literal.
-    quote = "\"";
-    DbObjectSearch.ChooseQuoteChar(dbConnName, ref quote);
-    xpath = "DATACONNECTIONS/DATACONNECTION[@DBCONNNAME=" + quote + dbConnName + quote + "]";
+    xpath = cache.BuildConnectionSelector(dbConnName);
     dbNode = CacheManager.CacheDocument.SelectSingleNode(xpath);
     if (dbNode != null)
     {
