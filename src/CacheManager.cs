@@ -6,11 +6,10 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using IBM.Data.DB2;
+using IBM.Data.Tools.db2vcmui.nongui.utilities;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.db2vdbtk;
-using EncodingUtility = IBM.Data.Tools.db2vutlx.a;
-using NameUtility = IBM.Data.Tools.db2vcmui.nongui.utilities.a;
-using UtilityContext = IBM.Data.Tools.db2vutlx.d;
+using IBM.Data.Tools.db2vutlx;
 
 namespace IBM.Data.Tools.Model
 {
@@ -60,7 +59,7 @@ namespace IBM.Data.Tools.Model
 
 			// The platform-supplied encoding is used when available, and ISO-8859-1 when it comes
 			// back empty.
-			encoding = EncodingUtility.b();
+			encoding = EncodingUtility.GetEncodingName();
 			if (encoding == null || encoding.Length == 0)
 				encoding = "ISO-8859-1";
 			xmldecl = cachedoc.CreateXmlDeclaration("1.0", encoding, "");
@@ -102,7 +101,7 @@ namespace IBM.Data.Tools.Model
 			dbconn = CacheDocument.CreateNode(XmlNodeType.Element, CacheElem.DBConnElem.ToString(), "");
 			if (fillp != null)
 			{
-				ConnectionNodeMapper.a(CacheDocument, fillp, ref dbconn);
+				ConnectionNodeMapper.FillNode(CacheDocument, fillp, ref dbconn);
 			}
 		}
 
@@ -168,25 +167,25 @@ namespace IBM.Data.Tools.Model
 
 			// When a user setting is unavailable, its element is still written with empty text.
 			// Readers can therefore expect every option element to exist.
-			if (!UserSettingsStore.p(out str))
+			if (!UserSettingsStore.TryGetSqlId(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.SQLID.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.q(out str))
+			if (!UserSettingsStore.TryGetOwner(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.OWNER.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.n(out str))
+			if (!UserSettingsStore.TryGetCcsid(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.CCSID.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.k(out str))
+			if (!UserSettingsStore.TryGetBufferPool(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.BUFFERPOOL.ToString(), "");
 			option.InnerText = str;
@@ -195,7 +194,7 @@ namespace IBM.Data.Tools.Model
 			// USEDEFAULTS is stored as the text of a bool ("True" or "False"), or as empty text
 			// when the setting is unavailable.
 			flag = false;
-			if (UserSettingsStore.b(out flag))
+			if (UserSettingsStore.TryGetUseDefaults(out flag))
 				str = flag.ToString();
 			else
 				str = "";
@@ -203,43 +202,43 @@ namespace IBM.Data.Tools.Model
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.j(out str))
+			if (!UserSettingsStore.TryGetStorageGroup(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.STOGROUP.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.h(out str))
+			if (!UserSettingsStore.TryGetDatabaseName(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.DBNAME.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.g(out str))
+			if (!UserSettingsStore.TryGetTablespaceName(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.TSNAME.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.f(out str))
+			if (!UserSettingsStore.TryGetPrimaryQuantity(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.PRIQTY.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.e(out str))
+			if (!UserSettingsStore.TryGetSecondaryQuantity(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.SECQTY.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.d(out str))
+			if (!UserSettingsStore.TryGetEncoding(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.ENCODING.ToString(), "");
 			option.InnerText = str;
 			options.AppendChild(option);
 
-			if (!UserSettingsStore.i(out str))
+			if (!UserSettingsStore.TryGetIndexBufferPool(out str))
 				str = "";
 			option = CacheDocument.CreateNode(XmlNodeType.Element, Options390.INDEXBUFFERPOOL.ToString(), "");
 			option.InnerText = str;
@@ -274,7 +273,7 @@ namespace IBM.Data.Tools.Model
 						// from an older options file are merged over the converted result.
 						if (File.Exists(optionsFile) && !isOlder)
 						{
-							UserSettingsStore.a().Load(optionsFile);
+							UserSettingsStore.GetOptions().Load(optionsFile);
 						}
 						else
 						{
@@ -309,11 +308,11 @@ namespace IBM.Data.Tools.Model
 								if (imported != null)
 								{
 									settingsDoc.AppendChild(imported);
-									if (XmlQueryHelper.a(settingsDoc, out converted))
+									if (XmlQueryHelper.TryConvertSettings(settingsDoc, out converted))
 									{
 										if (oldOptions != null)
-											XmlQueryHelper.a(oldOptions, converted);
-										UserSettingsStore.a(converted);
+											XmlQueryHelper.MergeOptions(oldOptions, converted);
+										UserSettingsStore.SetOptions(converted);
 										ret = true;
 									}
 								}
@@ -347,10 +346,10 @@ namespace IBM.Data.Tools.Model
 					string filename = FileUtil.getDefaultCacheLocation(false) + "\\passwords.txt";
 					string password = null;
 
-					ret = PasswordStore.a(filename, out password);
+					ret = PasswordStore.TryRead(filename, out password);
 
 					if (ret && password != null && password.Length != 0)
-						ret = ConnectionNodeMapper.a(password, ref CacheDocument);
+						ret = ConnectionNodeMapper.RestorePasswords(password, ref CacheDocument);
 					this.CloneDocument(CacheDocument, out BackupDocument);
 				}
 				else if (this.EnsureCacheDirectories(false))
@@ -391,7 +390,7 @@ namespace IBM.Data.Tools.Model
 			if (dbconn == null)
 				return;
 
-			connInfo = ConnectionNodeMapper.a(dbconn);
+			connInfo = ConnectionNodeMapper.ReadConnection(dbconn);
 			if (connInfo == null)
 				return;
 
@@ -437,7 +436,7 @@ namespace IBM.Data.Tools.Model
 				return;
 			CacheDocument.DocumentElement.AppendChild(impnode);
 
-			connInfo = ConnectionNodeMapper.a(impnode);
+			connInfo = ConnectionNodeMapper.ReadConnection(impnode);
 			if (connInfo == null)
 				return;
 
@@ -533,7 +532,7 @@ namespace IBM.Data.Tools.Model
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.a(this.ParsePlatformName(platform));
+					platformVersion.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
 			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
@@ -579,7 +578,7 @@ namespace IBM.Data.Tools.Model
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.a(this.ParsePlatformName(platform));
+					platformVersion.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
 			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
@@ -764,7 +763,7 @@ namespace IBM.Data.Tools.Model
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					connInfo.a(this.ParsePlatformName(platform));
+					connInfo.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
 			this.GetObjectNameColumns(dbobject, connInfo.GetPlatformName(), out column1, out column2);
@@ -796,8 +795,8 @@ namespace IBM.Data.Tools.Model
 			}
 
 			optionsDoc = null;
-			contents = NameUtility.k(fileName);
-			if (!XmlQueryHelper.a(optionsXml, out optionsDoc))
+			contents = NameUtility.ReadFile(fileName);
+			if (!XmlQueryHelper.TryParse(optionsXml, out optionsDoc))
 				return fileName;
 
 			if (StringHelper.HasValue(contents))
@@ -832,7 +831,7 @@ namespace IBM.Data.Tools.Model
 			ArrayList nodes = null;
 
 			if (xml != null && xml.Length != 0)
-				nodes = ConnectionNodeMapper.a(xml);
+				nodes = ConnectionNodeMapper.ReadConnectionNames(xml);
 
 			return nodes;
 		}
@@ -989,7 +988,7 @@ namespace IBM.Data.Tools.Model
 			try
 			{
 				optionsDoc = new XmlDocument();
-				if (XmlQueryHelper.a(optionsXml, out optionsDoc))
+				if (XmlQueryHelper.TryParse(optionsXml, out optionsDoc))
 				{
 					tmpname = "\"";
 					DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
@@ -1048,7 +1047,7 @@ namespace IBM.Data.Tools.Model
 			connInfo = null;
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
-				connInfo = ConnectionNodeMapper.a(dbconn);
+				connInfo = ConnectionNodeMapper.ReadConnection(dbconn);
 		}
 
 		/// <summary>
@@ -1063,8 +1062,8 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 
 			tmpname = "\"";
-			DbObjectSearch.ChooseQuoteChar(connInfo.e(), ref tmpname);
-			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + connInfo.e() + tmpname + "]";
+			DbObjectSearch.ChooseQuoteChar(connInfo.GetName(), ref tmpname);
+			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + connInfo.GetName() + tmpname + "]";
 			dbconn = CacheDocument.SelectSingleNode(xpath);
 			if (dbconn != null)
 			{
@@ -1115,7 +1114,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode imported;
 			XmlNodeList connections;
 
-			xml = XmlQueryHelper.b(CacheDocument, connectionsPath);
+			xml = XmlQueryHelper.WrapSelectedNodes(CacheDocument, connectionsPath);
 			if (xml == null)
 				return null;
 
@@ -1146,7 +1145,7 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections;
 			ConnectionInfo info;
 
-			nodes = XmlQueryHelper.a(CacheDocument, connectionsPath);
+			nodes = XmlQueryHelper.SelectNodes(CacheDocument, connectionsPath);
 			connections = null;
 			if (nodes == null)
 				return connections;
@@ -1154,7 +1153,7 @@ namespace IBM.Data.Tools.Model
 			connections = new ArrayList();
 			foreach (XmlNode node in nodes)
 			{
-				info = ConnectionNodeMapper.a(node);
+				info = ConnectionNodeMapper.ReadConnection(node);
 				if (info != null)
 					connections.Add(info);
 			}
@@ -1173,7 +1172,7 @@ namespace IBM.Data.Tools.Model
 			ArrayList connections;
 
 			names = null;
-			nodes = XmlQueryHelper.a(CacheDocument, connectionsPath);
+			nodes = XmlQueryHelper.SelectNodes(CacheDocument, connectionsPath);
 			connections = null;
 			if (nodes == null)
 				return connections;
@@ -1182,14 +1181,14 @@ namespace IBM.Data.Tools.Model
 			foreach (XmlNode node in nodes)
 			{
 				string parsedNames = null;
-				ConnectionInfo info = ConnectionNodeMapper.a(node);
-				IdentifierParser.a(ref info, ref parsedNames);
+				ConnectionInfo info = ConnectionNodeMapper.ReadConnection(node);
+				IdentifierParser.NormalizeAlias(ref info, ref parsedNames);
 				if (info != null)
 				{
 					connections.Add(info);
 					if (StringHelper.HasValue(parsedNames))
 					{
-						this.ImportConnectionXml(info.e(), info);
+						this.ImportConnectionXml(info.GetName(), info);
 						names = names + parsedNames;
 					}
 				}
@@ -1323,7 +1322,7 @@ namespace IBM.Data.Tools.Model
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null && platform.Length != 0)
-					connInfo.a(this.ParsePlatformName(platform));
+					connInfo.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
 			this.GetObjectNameColumns(type, connInfo.GetPlatformName(), out column1, out column2);
@@ -1362,7 +1361,7 @@ namespace IBM.Data.Tools.Model
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null && platform.Length != 0)
-					connInfo.a(this.ParsePlatformName(platform));
+					connInfo.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
 			this.GetObjectNameColumns(parentType, connInfo.GetPlatformName(), out parentColumn1, out parentColumn2);
@@ -1496,7 +1495,7 @@ namespace IBM.Data.Tools.Model
 			if (dbconn == null)
 				return;
 
-			ConnectionNodeMapper.a(CacheDocument, platform.ToString(), version.ToString(), ref dbconn);
+			ConnectionNodeMapper.FillPlatform(CacheDocument, platform.ToString(), version.ToString(), ref dbconn);
 		}
 
 		internal string BuildConnectionPath(string name)
@@ -1519,7 +1518,7 @@ namespace IBM.Data.Tools.Model
 			XmlNode dbconn, impnode;
 			string tmpname, xpath;
 
-			if (!XmlQueryHelper.a(optionsXml, out ddlDoc))
+			if (!XmlQueryHelper.TryParse(optionsXml, out ddlDoc))
 				return ret;
 
 			if (ddlDoc.DocumentElement == null)
@@ -1551,7 +1550,7 @@ namespace IBM.Data.Tools.Model
 		public XmlElement AddTimestampAttribute(XmlElement elem)
 		{
 			XmlAttribute attr = CacheDocument.CreateAttribute(CacheElem.TimeStamp.ToString());
-			attr.Value = IdGenerator.a();
+			attr.Value = IdGenerator.TimeStamp();
 			elem.Attributes.Append(attr);
 			return elem;
 		}
@@ -1599,13 +1598,13 @@ namespace IBM.Data.Tools.Model
 					this.CloneDocument(BackupDocument, out backupDoc);
 					// Passwords are taken out of the cloned document before saving, so the XML
 					// file is written without them.
-					ConnectionNodeMapper.a(ref backupDoc, out passwords);
+					ConnectionNodeMapper.TakePasswords(ref backupDoc, out passwords);
 					backupDoc.Save(backupFile);
 
 					if (passwords != null && passwords.Length != 0)
 					{
 						passwordFile = FileUtil.getDefaultCacheLocation(false) + "\\passwordsBackup.txt";
-						ret = PasswordStore.a(passwordFile, passwords);
+						ret = PasswordStore.Write(passwordFile, passwords);
 					}
 				}
 			}
@@ -1633,21 +1632,21 @@ namespace IBM.Data.Tools.Model
 				val = null;
 				// The passwords are taken out of CacheDocument for the file and put back once it
 				// is written, so the in-memory cache keeps them.
-				ConnectionNodeMapper.a(ref CacheDocument, out val);
+				ConnectionNodeMapper.TakePasswords(ref CacheDocument, out val);
 				CacheDocument.Save(cacheFilePath);
 
 				if (val != null && val.Length != 0)
 				{
-					ConnectionNodeMapper.a(val, ref CacheDocument);
+					ConnectionNodeMapper.RestorePasswords(val, ref CacheDocument);
 					chrfilePath = FileUtil.getDefaultCacheLocation(false) + "\\passwords.txt";
-					ret = PasswordStore.a(chrfilePath, val);
+					ret = PasswordStore.Write(chrfilePath, val);
 				}
 			}
 
-			if (UserSettingsStore.a() != null)
+			if (UserSettingsStore.GetOptions() != null)
 			{
 				optionsFile = FileUtil.getDefaultCacheLocation(false) + "\\userOptions.xml";
-				UserSettingsStore.a().Save(optionsFile);
+				UserSettingsStore.GetOptions().Save(optionsFile);
 			}
 
 			return ret;
@@ -1706,12 +1705,12 @@ namespace IBM.Data.Tools.Model
 				if (CacheDocument == null || instances == null || instances.Count == 0)
 					return ret;
 
-				instanceData = IdGenerator.a(instances);
+				instanceData = IdGenerator.InstanceList(instances);
 				if (instanceData == null || instanceData.Tables.Count == 0)
 					return ret;
 
 				instanceDoc = new XmlDocument();
-				if (!XmlQueryHelper.a(instanceData.GetXml(), out instanceDoc))
+				if (!XmlQueryHelper.TryParse(instanceData.GetXml(), out instanceDoc))
 					return ret;
 
 				if (instanceDoc.DocumentElement == null)
@@ -1744,7 +1743,7 @@ namespace IBM.Data.Tools.Model
 				attr.Value = CacheElem.Yes.ToString();
 				cachenode.Attributes.Append(attr);
 				attr = parent.CreateAttribute(CacheElem.TimeStamp.ToString());
-				attr.Value = IdGenerator.a();
+				attr.Value = IdGenerator.TimeStamp();
 				cachenode.Attributes.Append(attr);
 				ret = cachenode.OuterXml;
 			}
@@ -1820,9 +1819,9 @@ namespace IBM.Data.Tools.Model
 				if (databases == null || databases.Count == 0)
 					return ret;
 
-				dbData = IdGenerator.a(databases);
+				dbData = IdGenerator.DatabaseList(databases);
 				dbDoc = new XmlDocument();
-				if (!XmlQueryHelper.a(dbData.GetXml(), out dbDoc))
+				if (!XmlQueryHelper.TryParse(dbData.GetXml(), out dbDoc))
 					return ret;
 
 				if (dbDoc.DocumentElement == null)
@@ -1882,7 +1881,7 @@ namespace IBM.Data.Tools.Model
 					return ret;
 
 				attr = parent.CreateAttribute(CacheElem.TimeStamp.ToString());
-				attr.Value = IdGenerator.a();
+				attr.Value = IdGenerator.TimeStamp();
 				node.Attributes.Append(attr);
 				ret = node.OuterXml;
 			}
@@ -2103,7 +2102,7 @@ namespace IBM.Data.Tools.Model
 				return new ObjectEventArgs(GetCacheValueForMode(cacheTask.Mode, cacheTask.Key), null, cacheTask.Key,
 					ObjectType.NONE, null, DbPlatformName.DBMS_UNKNOWN);
 
-			conn = task.Connection == null ? null : CacheDocument.SelectSingleNode(BuildConnectionPath(task.Connection.e()));
+			conn = task.Connection == null ? null : CacheDocument.SelectSingleNode(BuildConnectionPath(task.Connection.GetName()));
 			if (conn == null)
 				return null;
 
@@ -2177,7 +2176,7 @@ namespace IBM.Data.Tools.Model
 				WriteObjectDdlFile(ds, task.Type, platform, task.Schema, task.Name, null);
 
 			string xml = utilityTask == null ? stored.OuterXml : LoadObjectDdl(task.Type, task.Schema, task.Name, task.Connection, utilityTask.Source);
-			return new ObjectEventArgs(xml, task.Schema, task.Name, task.Type, task.Connection.e(), platform);
+			return new ObjectEventArgs(xml, task.Schema, task.Name, task.Type, task.Connection.GetName(), platform);
 		}
 
 		/// <summary>

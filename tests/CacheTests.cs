@@ -65,13 +65,13 @@ namespace ModelTests
 			Assert.Equal("database=sample;user id=user1;password=pw1", model.BuildConnectionString("LUW"));
 
 			Assert.True(model.FindConnection("host1", "SAMPLE", "user1", out found, out xml));
-			Assert.Equal("LUW", found.e());
+			Assert.Equal("LUW", found.GetName());
 			Assert.False(model.FindConnection("", "SAMPLE", "user1", out found, out xml));
 
 			model.SetDatabaseName("ZOS");
-			Assert.Equal("ZOS", model.GetDataConnection().e());
+			Assert.Equal("ZOS", model.GetDataConnection().GetName());
 			model.SetDatabaseName("NOPE");
-			Assert.Equal("ZOS", model.GetDataConnection().e());
+			Assert.Equal("ZOS", model.GetDataConnection().GetName());
 			Assert.Null(model.CreateConnectionInfo(""));
 			Assert.Null(model.CreateConnectionInfo("NOPE"));
 			Assert.Equal("", model.GetDataConnectionXml("NOPE"));
@@ -164,9 +164,9 @@ namespace ModelTests
 			Assert.Equal(2, model.CreateFromDocument(null).GetObjectList().Count);
 
 			ModelManager copy = model.ForDocument(null, "ZOS");
-			Assert.Equal("ZOS", copy.GetDataConnection().e());
+			Assert.Equal("ZOS", copy.GetDataConnection().GetName());
 			Assert.Equal(1, copy.GetObjectList().Count);
-			Assert.Equal("ZOS", model.ForDatabase("ZOS").GetDataConnection().e());
+			Assert.Equal("ZOS", model.ForDatabase("ZOS").GetDataConnection().GetName());
 		}
 
 		[Fact]

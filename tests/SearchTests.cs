@@ -2,7 +2,7 @@ using System.Collections;
 using IBM.Data.Tools.db2vcxml;
 using IBM.Data.Tools.Model;
 using Xunit;
-using NameUtility = IBM.Data.Tools.db2vcmui.nongui.utilities.a;
+using IBM.Data.Tools.db2vcmui.nongui.utilities;
 
 namespace ModelTests
 {

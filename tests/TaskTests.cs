@@ -102,7 +102,7 @@ namespace ModelTests
 
 			string indexes = model.GetRelatedScript(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "EMP", null, "A");
 			Assert.Contains("CREATE INDEX \"EMPIX\"", indexes);
-			Assert.Equal("A", model.GetDataConnection().e());
+			Assert.Equal("A", model.GetDataConnection().GetName());
 			string triggers = model.GetCombinedText(ObjectType.TABLE, ObjectType.TRIGGER, "ADMIN", "EMP", null, null);
 			Assert.Contains("CREATE TRIGGER \"EMPTRG\"", triggers);
 			Assert.Equal(indexes, model.GetCombinedText(ObjectType.TABLE, ObjectType.INDEX, "ADMIN", "EMP", null,
@@ -209,7 +209,7 @@ namespace ModelTests
 		{
 			Recorder handler = new Recorder();
 			ModelManager model = Fresh.Connected(handler, "A");
-			UserSettingsStore.a().DocumentElement[UserSettingsStore.StatementTerminator].InnerText = "@";
+			UserSettingsStore.GetOptions().DocumentElement[UserSettingsStore.StatementTerminator].InnerText = "@";
 
 			string ddl = model.GetDdlScript(ObjectType.TABLE, "ADMIN", "EMP", true, "A", "<DDLOPTIONS />");
 			string file = Regex.Match(model.GetXml(), "OPTIONSFILE=\"([^\"]+)\"").Groups[1].Value;

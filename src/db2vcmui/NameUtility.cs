@@ -7,7 +7,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 	/// Names as the server reads identifiers: an undelimited name is upper-cased, a "delimited" one is
 	/// kept as written, with "" read as one quote.
 	/// </summary>
-	public class a
+	public class NameUtility
 	{
 		/// <summary>
 		/// The parts of a dotted name, or null when a delimited part is not closed.
@@ -46,7 +46,7 @@ namespace IBM.Data.Tools.db2vcmui.nongui.utilities
 		/// <summary>
 		/// The text of a file.
 		/// </summary>
-		public static string k(string fileName)
+		public static string ReadFile(string fileName)
 		{
 			return File.ReadAllText(fileName);
 		}

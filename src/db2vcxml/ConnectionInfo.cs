@@ -25,12 +25,12 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The connection name, DBCONNNAME.
 		/// </summary>
-		public string e()
+		public string GetName()
 		{
 			return name;
 		}
 
-		public void a(DbPlatformName platform)
+		public void SetPlatformName(DbPlatformName platform)
 		{
 			this.platform = platform;
 		}

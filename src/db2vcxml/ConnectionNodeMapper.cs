@@ -25,7 +25,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The connection stored on a DATACONNECTION element, or null when it has no name.
 		/// </summary>
-		public static ConnectionInfo a(XmlNode node)
+		public static ConnectionInfo ReadConnection(XmlNode node)
 		{
 			if (node == null || !StringHelper.HasValue(Attribute(node, CacheElem.DBConnNameAttr)))
 				return null;
@@ -40,7 +40,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// </summary>
 		public static void FillNode(XmlDocument doc, ConnectionInfo info, ref XmlNode node)
 		{
-			SetAttribute(doc, node, CacheElem.DBConnNameAttr, info.e());
+			SetAttribute(doc, node, CacheElem.DBConnNameAttr, info.GetName());
 			SetAttribute(doc, node, CacheElem.DBAliasAttr, info.GetDatabase());
 			SetAttribute(doc, node, CacheElem.DBPLATFORMNAME, info.GetPlatformName().ToString());
 			SetAttribute(doc, node, CacheElem.ServerAttr, info.GetServer());
@@ -53,13 +53,13 @@ namespace IBM.Data.Tools.db2vcxml
 			return Attribute(node, CacheElem.DBPLATFORMNAME);
 		}
 
-		public static void a(XmlDocument doc, string platform, string version, ref XmlNode node)
+		public static void FillPlatform(XmlDocument doc, string platform, string version, ref XmlNode node)
 		{
 			SetAttribute(doc, node, CacheElem.DBPLATFORMNAME, platform);
 			SetAttribute(doc, node, CacheElem.DBPlatformVersion, version);
 		}
 
-		public static void a(XmlDocument doc, ObjectSet objects, ref XmlNode node)
+		public static void FillNode(XmlDocument doc, ObjectSet objects, ref XmlNode node)
 		{
 			foreach (DictionaryEntry entry in objects.GetObjects())
 				SetAttribute(doc, node, (string)entry.Key, (string)entry.Value);
@@ -76,7 +76,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The connection names listed in a DATACONNECTIONS document.
 		/// </summary>
-		public static ArrayList a(string xml)
+		public static ArrayList ReadConnectionNames(string xml)
 		{
 			XmlDocument doc = new XmlDocument();
 			ArrayList names = new ArrayList();
@@ -91,7 +91,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// Takes the passwords out of the connections of doc and hands them back as a PASSWORDS
 		/// document, or null when there are none.
 		/// </summary>
-		public static void a(ref XmlDocument doc, out string passwords)
+		public static void TakePasswords(ref XmlDocument doc, out string passwords)
 		{
 			XmlDocument store = new XmlDocument();
 			XmlNode root = store.AppendChild(store.CreateElement("PASSWORDS"));
@@ -109,7 +109,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// Puts the passwords of a PASSWORDS document back on the connections of doc.
 		/// </summary>
-		public static bool a(string passwords, ref XmlDocument doc)
+		public static bool RestorePasswords(string passwords, ref XmlDocument doc)
 		{
 			XmlDocument store = new XmlDocument();
 

@@ -80,13 +80,13 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// An absent file reads as empty text.
 		/// </summary>
-		public static bool a(string file, out string text)
+		public static bool TryRead(string file, out string text)
 		{
 			text = File.Exists(file) ? File.ReadAllText(file) : "";
 			return true;
 		}
 
-		public static bool a(string file, string text)
+		public static bool Write(string file, string text)
 		{
 			File.WriteAllText(file, text);
 			return true;
@@ -106,17 +106,17 @@ namespace IBM.Data.Tools.db2vcxml
 	/// </summary>
 	public class IdGenerator
 	{
-		public static string a()
+		public static string TimeStamp()
 		{
 			return DateTime.Now.ToString("yyyy-MM-dd-HH.mm.ss.ffffff");
 		}
 
-		public static DataSet a(List<DB2Enumerator.DB2EnumInstance> instances)
+		public static DataSet InstanceList(List<DB2Enumerator.DB2EnumInstance> instances)
 		{
 			return List(CacheElem.DBInstances, CacheElem.DBInst, CacheElem.InstName, instances.ConvertAll(i => i.InstanceName));
 		}
 
-		public static DataSet a(List<DB2Enumerator.DB2EnumDatabase> databases)
+		public static DataSet DatabaseList(List<DB2Enumerator.DB2EnumDatabase> databases)
 		{
 			return List(CacheElem.DBDatabases, CacheElem.DBDatabase, CacheElem.DBName, databases.ConvertAll(d => d.DatabaseName));
 		}
@@ -146,7 +146,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// Normalizes the connection's database alias as the server reads it (trimmed, upper case)
 		/// and reports the connection's name, followed by ";", when that changed it.
 		/// </summary>
-		public static void a(ref ConnectionInfo info, ref string names)
+		public static void NormalizeAlias(ref ConnectionInfo info, ref string names)
 		{
 			if (info == null || !StringHelper.HasValue(info.database))
 				return;
@@ -156,7 +156,7 @@ namespace IBM.Data.Tools.db2vcxml
 				return;
 
 			info.database = alias;
-			names = names + info.e() + ";";
+			names = names + info.GetName() + ";";
 		}
 	}
 }

@@ -10,14 +10,14 @@ namespace IBM.Data.Tools.db2vcxml
 		public const string StatementTerminator = "STATEMENTTERMINATOR";
 		private static XmlDocument options;
 
-		public static XmlDocument a()
+		public static XmlDocument GetOptions()
 		{
 			if (options == null)
 				options = new XmlDocument();
 			return options;
 		}
 
-		public static void a(XmlDocument doc)
+		public static void SetOptions(XmlDocument doc)
 		{
 			options = doc;
 		}
@@ -27,7 +27,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// </summary>
 		public static bool TryGetOption(string name, out string value)
 		{
-			XmlNode node = a().DocumentElement == null ? null : a().DocumentElement.SelectSingleNode(name);
+			XmlNode node = GetOptions().DocumentElement == null ? null : GetOptions().DocumentElement.SelectSingleNode(name);
 			value = node == null ? null : node.InnerText;
 			return node != null;
 		}
@@ -37,33 +37,33 @@ namespace IBM.Data.Tools.db2vcxml
 			return TryGetOption(StatementTerminator, out value);
 		}
 
-		public static bool b(out bool value)
+		public static bool TryGetUseDefaults(out bool value)
 		{
 			string text;
 			value = false;
 			return TryGetOption(Options390.USEDEFAULTS.ToString(), out text) && bool.TryParse(text, out value);
 		}
 
-		public static bool p(out string value) { return TryGetOption(Options390.SQLID.ToString(), out value); }
+		public static bool TryGetSqlId(out string value) { return TryGetOption(Options390.SQLID.ToString(), out value); }
 
-		public static bool q(out string value) { return TryGetOption(Options390.OWNER.ToString(), out value); }
+		public static bool TryGetOwner(out string value) { return TryGetOption(Options390.OWNER.ToString(), out value); }
 
-		public static bool n(out string value) { return TryGetOption(Options390.CCSID.ToString(), out value); }
+		public static bool TryGetCcsid(out string value) { return TryGetOption(Options390.CCSID.ToString(), out value); }
 
-		public static bool k(out string value) { return TryGetOption(Options390.BUFFERPOOL.ToString(), out value); }
+		public static bool TryGetBufferPool(out string value) { return TryGetOption(Options390.BUFFERPOOL.ToString(), out value); }
 
-		public static bool j(out string value) { return TryGetOption(Options390.STOGROUP.ToString(), out value); }
+		public static bool TryGetStorageGroup(out string value) { return TryGetOption(Options390.STOGROUP.ToString(), out value); }
 
-		public static bool h(out string value) { return TryGetOption(Options390.DBNAME.ToString(), out value); }
+		public static bool TryGetDatabaseName(out string value) { return TryGetOption(Options390.DBNAME.ToString(), out value); }
 
-		public static bool g(out string value) { return TryGetOption(Options390.TSNAME.ToString(), out value); }
+		public static bool TryGetTablespaceName(out string value) { return TryGetOption(Options390.TSNAME.ToString(), out value); }
 
-		public static bool f(out string value) { return TryGetOption(Options390.PRIQTY.ToString(), out value); }
+		public static bool TryGetPrimaryQuantity(out string value) { return TryGetOption(Options390.PRIQTY.ToString(), out value); }
 
-		public static bool e(out string value) { return TryGetOption(Options390.SECQTY.ToString(), out value); }
+		public static bool TryGetSecondaryQuantity(out string value) { return TryGetOption(Options390.SECQTY.ToString(), out value); }
 
-		public static bool d(out string value) { return TryGetOption(Options390.ENCODING.ToString(), out value); }
+		public static bool TryGetEncoding(out string value) { return TryGetOption(Options390.ENCODING.ToString(), out value); }
 
-		public static bool i(out string value) { return TryGetOption(Options390.INDEXBUFFERPOOL.ToString(), out value); }
+		public static bool TryGetIndexBufferPool(out string value) { return TryGetOption(Options390.INDEXBUFFERPOOL.ToString(), out value); }
 	}
 }

@@ -7,7 +7,7 @@ namespace IBM.Data.Tools.db2vcxml
 	/// </summary>
 	public class XmlQueryHelper
 	{
-		public static bool a(string xml, out XmlDocument doc)
+		public static bool TryParse(string xml, out XmlDocument doc)
 		{
 			doc = new XmlDocument();
 			try
@@ -24,7 +24,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// Turns the DDLOPTIONS section of the settings file into the user options document.
 		/// </summary>
-		public static bool a(XmlDocument settings, out XmlDocument options)
+		public static bool TryConvertSettings(XmlDocument settings, out XmlDocument options)
 		{
 			options = (XmlDocument)settings.Clone();
 			return options.DocumentElement != null;
@@ -33,7 +33,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// Carries the values of an older options document over to the options of the same name.
 		/// </summary>
-		public static void a(XmlDocument oldOptions, XmlDocument options)
+		public static void MergeOptions(XmlDocument oldOptions, XmlDocument options)
 		{
 			if (oldOptions.DocumentElement == null)
 				return;
@@ -46,7 +46,7 @@ namespace IBM.Data.Tools.db2vcxml
 			}
 		}
 
-		public static XmlNodeList a(XmlDocument doc, string xpath)
+		public static XmlNodeList SelectNodes(XmlDocument doc, string xpath)
 		{
 			return doc.SelectNodes(xpath);
 		}
@@ -54,7 +54,7 @@ namespace IBM.Data.Tools.db2vcxml
 		/// <summary>
 		/// The selected nodes wrapped in a DATACONNECTIONS root, or null when none is selected.
 		/// </summary>
-		public static string b(XmlDocument doc, string xpath)
+		public static string WrapSelectedNodes(XmlDocument doc, string xpath)
 		{
 			XmlNodeList nodes = doc.SelectNodes(xpath);
 			if (nodes.Count == 0)

@@ -333,12 +333,12 @@ namespace IBM.Data.Tools.db2vdbtk
 			{
 				var instances = enumerator.GetInstances();
 				CacheManager.BuildInstanceCache(instances);
-				return IdGenerator.a(instances);
+				return IdGenerator.InstanceList(instances);
 			}
 
 			var databases = enumerator.GetDatabases(Key);
 			CacheManager.BuildDatabaseCache(Key, databases);
-			return IdGenerator.a(databases);
+			return IdGenerator.DatabaseList(databases);
 		}
 	}
 

@@ -33,7 +33,7 @@ namespace IBM.Data.Tools.db2vutlx
 	{
 		public static string GetHeader()
 		{
-			return "<?xml version=\"1.0\" encoding=\"" + a.b() + "\"?>";
+			return "<?xml version=\"1.0\" encoding=\"" + EncodingUtility.GetEncodingName() + "\"?>";
 		}
 	}
 
@@ -45,18 +45,18 @@ namespace IBM.Data.Tools.db2vutlx
 		db2look
 	}
 
-	public class a
+	public class EncodingUtility
 	{
 		/// <summary>
 		/// The platform's encoding name.
 		/// </summary>
-		public static string b()
+		public static string GetEncodingName()
 		{
 			return Encoding.Default.WebName;
 		}
 	}
 
-	public class d
+	public class UtilityContext
 	{
 	}
 }
