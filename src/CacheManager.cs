@@ -1971,7 +1971,7 @@ namespace IBM.Data.Tools.Model
 			{
 				case 1:
 					if (StringHelper.HasValue((string)parts[0]))
-						ret = DbObjectSearch.CollectRoutinesForConnections((string)null, (string)parts[0], types, connections, ref results);
+						ret = DbObjectSearch.CollectRoutinesForConnections(null, (string)parts[0], types, connections, ref results);
 					break;
 				case 2:
 					if (StringHelper.HasValue((string)parts[0]) && StringHelper.HasValue((string)parts[1]))

@@ -211,7 +211,7 @@ namespace IBM.Data.Tools.Model
         // last query that ran.
         retval = CollectRoutinesFromDefault(schema, name, routineType, procSchemaTag, procSchemaName, dbconnname, ref objectInfos);
 
-        ModelManager cache = ModelManager.GetOrCreate((NoOpHandler)null);
+        ModelManager cache = ModelManager.GetOrCreate(null);
         ConnectionInfo dbconnprop = cache.CreateConnectionInfo(connection);
 
         if (dbconnprop != null)
@@ -271,7 +271,7 @@ namespace IBM.Data.Tools.Model
       // field. It is not refreshed afterwards, and nothing here guards concurrent first use.
       if (ObjectDocument == null)
       {
-        cache = ModelManager.GetOrCreate((NoOpHandler)null);
+        cache = ModelManager.GetOrCreate(null);
         ObjectDocument = cache.DomInstance;
       }
       return QueryRoutinesByPrefix(ObjectDocument, schema, name, routineType, schemaTag, nameTag, xpath, ref objectInfos);
@@ -451,7 +451,7 @@ namespace IBM.Data.Tools.Model
         ModelManager cache;
         if (ObjectDocument == null)
         {
-          cache = ModelManager.GetOrCreate((NoOpHandler)null);
+          cache = ModelManager.GetOrCreate(null);
           ObjectDocument = cache.DomInstance;
         }
 
@@ -537,7 +537,7 @@ namespace IBM.Data.Tools.Model
         // are appended.
         retval = CollectObjectsFromDefault(schema, objectType, tabOrProc, procSchemaName, strDB, ref objectInfos);
 
-        ModelManager cache = ModelManager.GetOrCreate((NoOpHandler)null);
+        ModelManager cache = ModelManager.GetOrCreate(null);
         ConnectionInfo dbconnprop = cache.CreateConnectionInfo(connection);
 
         if (dbconnprop != null)
@@ -569,7 +569,7 @@ namespace IBM.Data.Tools.Model
       ModelManager cache;
       if (ObjectDocument == null)
       {
-        cache = ModelManager.GetOrCreate((NoOpHandler)null);
+        cache = ModelManager.GetOrCreate(null);
         ObjectDocument = cache.DomInstance;
       }
       return QueryObjectsByPrefix(ObjectDocument, schema, objectType, schemaTag, nameTag, xpath, ref objectInfos);
@@ -810,7 +810,7 @@ namespace IBM.Data.Tools.Model
         ModelManager cache;
         if (ObjectDocument == null)
         {
-          cache = ModelManager.GetOrCreate((NoOpHandler)null);
+          cache = ModelManager.GetOrCreate(null);
           ObjectDocument = cache.DomInstance;
         }
 
@@ -914,7 +914,7 @@ namespace IBM.Data.Tools.Model
         ModelManager cache;
         if (ObjectDocument == null)
         {
-          cache = ModelManager.GetOrCreate((NoOpHandler)null);
+          cache = ModelManager.GetOrCreate(null);
           ObjectDocument = cache.DomInstance;
         }
 

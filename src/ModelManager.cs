@@ -262,18 +262,18 @@ namespace IBM.Data.Tools.Model
    // through HandleTaskResult.
    if (!wait)
    {
-    ((DbTask)task).Run();
+    task.Run();
     return script;
    }
 
    string error = null;
-   ArrayList results = ((DbTask)task).Execute(out error);
+   ArrayList results = task.Execute(out error);
    // A non-empty error string is returned in place of a script, so callers cannot tell the two
    // apart by type.
    if (error != null && error.Length != 0)
     return error;
 
-   return ScriptFromResults((DbTask)task, results);
+   return ScriptFromResults(task, results);
   }
 
   public string GetObjectText(ObjectType type, ObjectSet objects, bool wait)
@@ -289,11 +289,11 @@ namespace IBM.Data.Tools.Model
      if (wait)
      {
       string error = null;
-      ArrayList results = ((DbTask)task).Execute(out error);
+      ArrayList results = task.Execute(out error);
       if (error != null && error.Length != 0)
        script = error;
       else
-       script = ScriptFromResults((DbTask)task, results);
+       script = ScriptFromResults(task, results);
      }
     }
    }
@@ -317,7 +317,7 @@ namespace IBM.Data.Tools.Model
    if (script == null)
    {
     ObjectSetDdlTask task = StatementFactory.CreateObjectSetDdlTask(type, objects, this, TaskContext, this.ConnectionInfo);
-    ((DbTask)task).Run();
+    task.Run();
    }
    return script;
   }
@@ -331,7 +331,7 @@ namespace IBM.Data.Tools.Model
   public void ExecuteScript(ObjectType type, ObjectSet objects)
   {
    ObjectSetDdlTask task = StatementFactory.CreateObjectSetDdlTask(type, objects, this, TaskContext, this.ConnectionInfo);
-   ((DbTask)task).Run();
+   task.Run();
   }
 
   public string GetNamedObjectScript(ObjectType type, string schema, string name, string dbName)
@@ -347,13 +347,13 @@ namespace IBM.Data.Tools.Model
    try
    {
     NamedDdlTask task = StatementFactory.CreateNamedDdlTask(type, schema, name, this, TaskContext, this.ConnectionInfo);
-    ArrayList results = ((DbTask)task).Execute(out error);
+    ArrayList results = task.Execute(out error);
     if (!StringHelper.HasValue(error) && results != null && results.Count != 0)
     {
      // Every result set is stored in the cache. The last one that yields text wins.
      foreach (DataSet ds in results)
      {
-      string text = ScriptFromDataSet((DbTask)task, ds);
+      string text = ScriptFromDataSet(task, ds);
       if (text != null)
        script = text;
      }
@@ -389,7 +389,7 @@ namespace IBM.Data.Tools.Model
     return;
 
    BatchTask batch = StatementFactory.CreateBatchTask(tasks, this, TaskContext);
-   ((DbTask)batch).Run();
+   batch.Run();
   }
 
   public void RefreshObjects(ObjectType type, ObjectSet objects, string dbName)
@@ -423,7 +423,7 @@ namespace IBM.Data.Tools.Model
     return;
 
    BatchTask batch = StatementFactory.CreateBatchTask(tasks, this, TaskContext);
-   ((DbTask)batch).Run();
+   batch.Run();
   }
 
   public void RunNamedTask(string schema, string name, ObjectType type, string dbName, string text)
@@ -433,7 +433,7 @@ namespace IBM.Data.Tools.Model
     SelectDatabase(dbName);
     NamedTask task = StatementFactory.CreateNamedTask(type, schema, name, text, this, TaskContext, this.ConnectionInfo);
     if (task != null)
-     ((DbTask)task).Run();
+     task.Run();
    }
    catch (Exception)
    {
@@ -489,8 +489,8 @@ namespace IBM.Data.Tools.Model
    else
     sql = sql + quotedSchema.Trim() + "." + quotedName.Trim();
 
-   SqlTask task = StatementFactory.CreateSqlTask(sql, "", (ITaskListener)null, TaskContext, this.ConnectionInfo);
-   ((DbTask)task).Execute(out error);
+   SqlTask task = StatementFactory.CreateSqlTask(sql, "", null, TaskContext, this.ConnectionInfo);
+   task.Execute(out error);
    // The cache is updated only after the drop statement reports no error. The return value is true
    // on failure.
    if (error != null && error.Length != 0)
@@ -516,8 +516,8 @@ namespace IBM.Data.Tools.Model
     return;
    }
 
-   CatalogTask task = StatementFactory.CreateCatalogTask(schema, name, type, dbName, platform, handle, "", (ITaskListener)null, TaskContext, this.ConnectionInfo);
-   ((DbTask)task).Run();
+   CatalogTask task = StatementFactory.CreateCatalogTask(schema, name, type, dbName, platform, handle, "", null, TaskContext, this.ConnectionInfo);
+   task.Run();
   }
 
   public void ClearDocument(string name)
@@ -539,16 +539,16 @@ namespace IBM.Data.Tools.Model
    NamedDdlTask task = StatementFactory.CreateNamedDdlTask(type, schema, name, this, TaskContext, this.ConnectionInfo);
    if (!wait)
    {
-    ((DbTask)task).Run();
+    task.Run();
     return script;
    }
 
    string error = null;
-   ArrayList results = ((DbTask)task).Execute(out error);
+   ArrayList results = task.Execute(out error);
    if (error != null && error.Length != 0)
     return error;
 
-   return ScriptFromResults((DbTask)task, results);
+   return ScriptFromResults(task, results);
   }
 
   public string GetTableScript(ObjectType type, ObjectSet objects, string dbName, bool cacheOnly, bool wait)
@@ -572,16 +572,16 @@ namespace IBM.Data.Tools.Model
    ObjectSetTask task = StatementFactory.CreateObjectSetTask(type, objects, this, TaskContext, this.ConnectionInfo);
    if (!wait)
    {
-    ((DbTask)task).Run();
+    task.Run();
     return script;
    }
 
    string error = null;
-   ArrayList results = ((DbTask)task).Execute(out error);
+   ArrayList results = task.Execute(out error);
    if (error != null && error.Length != 0)
     return error;
 
-   return ScriptFromResults((DbTask)task, results);
+   return ScriptFromResults(task, results);
   }
 
   public string GetSourceScript(ObjectType type, string schema, string name, string text, string dbName)
@@ -596,7 +596,7 @@ namespace IBM.Data.Tools.Model
    if (script == null || script.Length == 0)
    {
     SourceTask task = StatementFactory.CreateSourceTask(type, schema, name, text, this, TaskContext, this.ConnectionInfo);
-    ((DbTask)task).Run();
+    task.Run();
    }
    return script;
   }
@@ -614,7 +614,7 @@ namespace IBM.Data.Tools.Model
     return script;
 
    SourceTask task = StatementFactory.CreateSourceTask(type, schema, name, this, TaskContext, this.ConnectionInfo);
-   ArrayList results = ((DbTask)task).Execute(out error);
+   ArrayList results = task.Execute(out error);
    if (StringHelper.HasValue(error))
     return script;
    if (results == null || results.Count == 0)
@@ -722,16 +722,16 @@ namespace IBM.Data.Tools.Model
    DdlUtilityTask task = StatementFactory.CreateDdlUtilityTask(type, schema, name, this, TaskContext, this.ConnectionInfo, utility, args, "DDLOUTPUT", source);
    if (!wait)
    {
-    ((DbTask)task).Run();
+    task.Run();
     return script;
    }
 
    string error = null;
-   ArrayList results = ((DbTask)task).Execute(out error);
+   ArrayList results = task.Execute(out error);
    if (error != null && error.Length != 0)
     return error;
 
-   string text = ScriptFromResults((DbTask)task, results);
+   string text = ScriptFromResults(task, results);
    // When the results yield no script text, script is returned, which is whatever the cache lookup
    // gave (null or empty).
    return text != null ? text : script;
@@ -762,8 +762,8 @@ namespace IBM.Data.Tools.Model
     return value;
 
    CacheTask task = StatementFactory.CreateCacheTask(mode, key, this, TaskContext);
-   ((DbTask)task).AddObserver((IResultObserver)listener);
-   ((DbTask)task).Run();
+   task.AddObserver(listener);
+   task.Run();
    requested = true;
    return value;
   }
@@ -971,7 +971,7 @@ namespace IBM.Data.Tools.Model
    try
    {
     SqlTask task = StatementFactory.CreateSqlTask(sql, options, listener, TaskContext, this.ConnectionInfo);
-    ((DbTask)task).Run();
+    task.Run();
    }
    catch (Exception)
    {
@@ -986,7 +986,7 @@ namespace IBM.Data.Tools.Model
    {
     SqlTask task = StatementFactory.CreateSqlTask(sql, options, listener, TaskContext, this.ConnectionInfo);
     if (task != null)
-     ((DbTask)task).Execute(out output);
+     task.Execute(out output);
    }
    catch (Exception e)
    {
@@ -1022,14 +1022,14 @@ namespace IBM.Data.Tools.Model
     IdentifierParser.QuoteIdentifier(ref quotedName);
     sql = sql + quotedSchema + "." + quotedName;
 
-    SqlTask task = StatementFactory.CreateSqlTask(sql, "", (ITaskListener)null, TaskContext, this.ConnectionInfo);
+    SqlTask task = StatementFactory.CreateSqlTask(sql, "", null, TaskContext, this.ConnectionInfo);
     // A null task or an execution error returns true, meaning failure, and the cache is left
     // unchanged.
     if (task == null)
      return true;
 
     string error = null;
-    ((DbTask)task).Execute(out error);
+    task.Execute(out error);
     if (error != null && error.Length != 0)
      return true;
 
@@ -1070,11 +1070,11 @@ namespace IBM.Data.Tools.Model
      return script;
 
     string error = null;
-    ArrayList results = ((DbTask)task).Execute(out error);
+    ArrayList results = task.Execute(out error);
     if (error != null && error.Length != 0)
      return error;
 
-    script = ScriptFromResults((DbTask)task, results);
+    script = ScriptFromResults(task, results);
    }
    catch (Exception)
    {
