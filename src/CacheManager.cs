@@ -338,8 +338,7 @@ namespace IBM.Data.Tools.Model
 				cacheFilePath = FileUtil.getDefaultCacheLocation(true);
 				if (File.Exists(cacheFilePath))
 				{
-					string efull = cacheFilePath;
-					CacheDocument.Load(efull);
+					CacheDocument.Load(cacheFilePath);
 
 					// Passwords are kept outside the cache XML in passwords.txt. They are merged
 					// back into the loaded document only when that file yields a non-empty value.
@@ -616,7 +615,7 @@ namespace IBM.Data.Tools.Model
 			DbPlatformName dbType, string name1,
 			string name2, string chrdocpath)
 		{
-			string par, xpath, column1, column2, quote1, quote2, extension, tmpstr;
+			string par, xpath, column1, column2, quote1, quote2, extension;
 			string retval = null;
 			XmlNode objnode, textnode;
 			XmlDocument tmpDoc;
@@ -695,10 +694,7 @@ namespace IBM.Data.Tools.Model
 
 				textnode = tmpDoc.SelectSingleNode(xpath);
 				if (textnode != null)
-				{
-					tmpstr = textnode.InnerText;
-					sw.Write(tmpstr);
-				}
+					sw.Write(textnode.InnerText);
 
 				// The writer is closed before the stream. fsWrite.Name is still readable after
 				// closing.
@@ -719,19 +715,16 @@ namespace IBM.Data.Tools.Model
 		/// </summary>
 		internal XmlNode FindProcedureNode(string charto)
 		{
-			XmlNode dbconn;
 			XmlNode ret = null;
 
 			try
 			{
 				if (StringHelper.HasValue(charto))
 				{
-					string ax = CacheElem.DB2Connections.ToString() + "/" + CacheElem.ListofApp.ToString() + "/"
+					string xpath = CacheElem.DB2Connections.ToString() + "/" + CacheElem.ListofApp.ToString() + "/"
 						+ ObjectType.PROCEDURE.ToString() + "S/" + ObjectType.PROCEDURE.ToString()
 						+ "[@" + CacheElem.Filename.ToString() + "=\"" + charto + "\"]";
-					dbconn = CacheDocument.SelectSingleNode(ax);
-					if (dbconn != null)
-						ret = dbconn;
+					ret = CacheDocument.SelectSingleNode(xpath);
 				}
 			}
 			catch
@@ -1135,8 +1128,7 @@ namespace IBM.Data.Tools.Model
 				}
 			}
 
-			xml = result.OuterXml;
-			return xml;
+			return result.OuterXml;
 		}
 
 		internal ArrayList GetConnections()
@@ -1484,9 +1476,7 @@ namespace IBM.Data.Tools.Model
 		{
 			string tmpname = "\"";
 			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
-			string xpath;
-			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
-			return xpath;
+			return connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 		}
 
 		internal void SetConnectionPlatform(string xpath, DbPlatformName platform, DbPlatformVersion version)

@@ -211,8 +211,7 @@ namespace IBM.Data.Tools.Model
         // last query that ran.
         retval = CollectRoutinesFromDefault(schema, name, routineType, procSchemaTag, procSchemaName, dbconnname, ref objectInfos);
 
-        ModelManager cache = ModelManager.GetOrCreate(null);
-        ConnectionInfo dbconnprop = cache.CreateConnectionInfo(connection);
+        ConnectionInfo dbconnprop = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
 
         if (dbconnprop != null)
         {
@@ -266,14 +265,10 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       // cache
-      ModelManager cache;
       // The cached DOM is loaded lazily once and then shared by every caller through this static
       // field. It is not refreshed afterwards, and nothing here guards concurrent first use.
       if (ObjectDocument == null)
-      {
-        cache = ModelManager.GetOrCreate(null);
-        ObjectDocument = cache.DomInstance;
-      }
+        ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
       return QueryRoutinesByPrefix(ObjectDocument, schema, name, routineType, schemaTag, nameTag, xpath, ref objectInfos);
     }
 
@@ -448,12 +443,8 @@ namespace IBM.Data.Tools.Model
           strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", procSchemaName, ",", singlequote, name, singlequote, ") and starts-with(", tabOrProc, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
 
         // cache
-        ModelManager cache;
         if (ObjectDocument == null)
-        {
-          cache = ModelManager.GetOrCreate(null);
-          ObjectDocument = cache.DomInstance;
-        }
+          ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
 
         XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(strDB);
         if (xmlnodelist != null && objectInfos != null)
@@ -537,8 +528,7 @@ namespace IBM.Data.Tools.Model
         // are appended.
         retval = CollectObjectsFromDefault(schema, objectType, tabOrProc, procSchemaName, strDB, ref objectInfos);
 
-        ModelManager cache = ModelManager.GetOrCreate(null);
-        ConnectionInfo dbconnprop = cache.CreateConnectionInfo(connection);
+        ConnectionInfo dbconnprop = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
 
         if (dbconnprop != null)
         {
@@ -566,12 +556,8 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       // cache
-      ModelManager cache;
       if (ObjectDocument == null)
-      {
-        cache = ModelManager.GetOrCreate(null);
-        ObjectDocument = cache.DomInstance;
-      }
+        ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
       return QueryObjectsByPrefix(ObjectDocument, schema, objectType, schemaTag, nameTag, xpath, ref objectInfos);
     }
 
@@ -807,12 +793,8 @@ namespace IBM.Data.Tools.Model
           xpath = string.Concat(xpath, "/", xxx, "S/", xxx, "[starts-with(", nameTag, ",", quote, name, quote, ") and starts-with(", schemaTag, ",", singlequote, schema, singlequote, ")]");
 
         // cache
-        ModelManager cache;
         if (ObjectDocument == null)
-        {
-          cache = ModelManager.GetOrCreate(null);
-          ObjectDocument = cache.DomInstance;
-        }
+          ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
 
         XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(xpath);
         if (xmlnodelist != null && objectInfos != null)
@@ -911,12 +893,8 @@ namespace IBM.Data.Tools.Model
           return retval;
 
         // cache
-        ModelManager cache;
         if (ObjectDocument == null)
-        {
-          cache = ModelManager.GetOrCreate(null);
-          ObjectDocument = cache.DomInstance;
-        }
+          ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
 
         XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(strDB);
         if (xmlnodelist != null && objectInfos != null)

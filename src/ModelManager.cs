@@ -37,8 +37,7 @@ namespace IBM.Data.Tools.Model
    if (instance == null)
    {
     instance = new ModelManager(handler);
-    VSCache.Model m = VSCache.Model.createMaster();
-    m.SaveToFileSystemSync();
+    VSCache.Model.createMaster().SaveToFileSystemSync();
     instance.Save();
    }
    return instance;

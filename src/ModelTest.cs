@@ -69,23 +69,9 @@ public class ModelTester : IBM.Data.Tools.Model.NoOpHandler
 	
    public override void Handle(object sender, IBM.Data.Tools.Model.ObjectEventArgs e)
    {
-      // Twelve slots, alternating values and separators; string.Concat turns a null name into an
-      // empty string rather than failing.
-      object[] parts = new object[12];
-      parts[0] = "In Client: ";
-      parts[1] = e.ServerName;
-      parts[2] = " : ";
-      parts[3] = e.SchemaName;
-      parts[4] = ".";
-      parts[5] = e.ObjectName;
-      parts[6] = " : ";
-      parts[7] = e.DatabaseName;
-      parts[8] = " : ";
-      parts[9] = e.Kind;
-      parts[10] = " : ";
-      // Platform is converted here, while Kind relies on Concat's own ToString call.
-      parts[11] = e.Platform.ToString();
-      System.Console.WriteLine(string.Concat(parts));
+      // Concatenation turns a null name into an empty string rather than failing.
+      System.Console.WriteLine("In Client: " + e.ServerName + " : " + e.SchemaName + "." + e.ObjectName + " : "
+         + e.DatabaseName + " : " + e.Kind + " : " + e.Platform);
    }
    public void Initialize()
    {
