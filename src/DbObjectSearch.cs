@@ -178,26 +178,26 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       bool retval = false;
-      string procSchemaName = null, procSchemaTag = null;
+      string nameTag = null, schemaTag = null;
 
-      DbPlatformName dbplatformname;
-      string dbconnname;
+      DbPlatformName platform;
+      string xpath;
       try {
         // The connection name is inserted inside double quotes without escaping. A name holding a
         // double quote therefore produces an invalid XPath, and the catch below turns that into
         // false.
-        dbconnname = string.Concat(QueryRootPath, "[@DBCONNNAME=\"", connection, "\"]");
+        xpath = string.Concat(QueryRootPath, "[@DBCONNNAME=\"", connection, "\"]");
 
         switch (routineType)
         {
           case RoutineType.PROCEDURE:
-            procSchemaTag = "PROCSCHEMA";
-            procSchemaName = "PROCNAME";
+            schemaTag = "PROCSCHEMA";
+            nameTag = "PROCNAME";
             break;
 
           case RoutineType.FUNCTION:
-            procSchemaTag = "FUNCSCHEMA";
-            procSchemaName = "FUNCNAME";
+            schemaTag = "FUNCSCHEMA";
+            nameTag = "FUNCNAME";
             break;
 
           // An unknown routine type leaves both tags null, which yields an XPath with empty test
@@ -209,21 +209,21 @@ namespace IBM.Data.Tools.Model
         // The connection's own cache entries are searched first, then the shared platform catalog.
         // Hits from both are appended with no de-duplication. The returned value reflects only the
         // last query that ran.
-        retval = CollectRoutinesFromDefault(schema, name, routineType, procSchemaTag, procSchemaName, dbconnname, ref objectInfos);
+        retval = CollectRoutinesFromDefault(schema, name, routineType, schemaTag, nameTag, xpath, ref objectInfos);
 
-        ConnectionInfo dbconnprop = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
+        ConnectionInfo connInfo = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
 
-        if (dbconnprop != null)
+        if (connInfo != null)
         {
-          dbplatformname = dbconnprop.GetPlatformName();
+          platform = connInfo.GetPlatformName();
           // The default enum value means the platform is unknown, and then the platform document
           // is skipped.
-          if (dbplatformname != default(DbPlatformName))
+          if (platform != default(DbPlatformName))
           {
             // The second query is keyed by platform name, not connection name, so it finds the
             // entries that every connection of that platform shares.
-            dbconnname = string.Concat(QueryRootPath, "[@", CacheElem.DBPLATFORMNAME.ToString(), "=\"", dbplatformname.ToString(), "\"]");
-            retval = QueryRoutinesByPrefix(PlatformDocument, schema, name, routineType, procSchemaTag, procSchemaName, dbconnname, ref objectInfos);
+            xpath = string.Concat(QueryRootPath, "[@", CacheElem.DBPLATFORMNAME.ToString(), "=\"", platform.ToString(), "\"]");
+            retval = QueryRoutinesByPrefix(PlatformDocument, schema, name, routineType, schemaTag, nameTag, xpath, ref objectInfos);
           }
         }
       }
@@ -288,21 +288,21 @@ namespace IBM.Data.Tools.Model
         if (document == null)
           return retval;
 
-        string quote = "\"";
-        string singlequote = "\"";
+        string nameQuote = "\"";
+        string schemaQuote = "\"";
 
-        // Each quote starts as a double quote and becomes a single quote only if its own text
-        // holds a double quote.
-        ChooseQuoteChar(schema, ref singlequote);
-        ChooseQuoteChar(name, ref quote);
+        // Each nameQuote starts as a double nameQuote and becomes a single nameQuote only if its own text
+        // holds a double nameQuote.
+        ChooseQuoteChar(schema, ref schemaQuote);
+        ChooseQuoteChar(name, ref nameQuote);
 
         // The XPath starts-with test only narrows the candidates by prefix. QueryNodesByName then
         // keeps only nodes whose value equals the input exactly. For example, prefix "EMP" selects
         // EMP, EMPLOYEE and EMP_HIST, and only EMP is kept.
         if (!StringHelper.HasValue(schema))
-          xpath = string.Concat(xpath, "/", routineType.ToString(), "S/", routineType.ToString(), "[starts-with(", nameTag, ",", quote, name, quote, ")]");
+          xpath = string.Concat(xpath, "/", routineType.ToString(), "S/", routineType.ToString(), "[starts-with(", nameTag, ",", nameQuote, name, nameQuote, ")]");
         else
-          xpath = string.Concat(xpath, "/", routineType.ToString(), "S/", routineType.ToString(), "[starts-with(", nameTag, ",", quote, name, quote, ") and starts-with(", schemaTag, ",", singlequote, schema, singlequote, ")]");
+          xpath = string.Concat(xpath, "/", routineType.ToString(), "S/", routineType.ToString(), "[starts-with(", nameTag, ",", nameQuote, name, nameQuote, ") and starts-with(", schemaTag, ",", schemaQuote, schema, schemaQuote, ")]");
 
         retval = QueryNodesByName(document, xpath, schema, name, schemaTag, nameTag, ref objectInfos);
       }
@@ -398,55 +398,55 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       bool retval = false;
-      string strDB;
-      string tabOrProc = null;
-      string procSchemaName = null;
+      string xpath;
+      string schemaTag = null;
+      string nameTag = null;
       string colName = "COLNAME";
 
       try {
-        strDB = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
+        xpath = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
 
         switch (objectType)
         {
           case DbObjectType.TABLE:
           case DbObjectType.VIEW:
-            tabOrProc = "TABSCHEMA";
-            procSchemaName = "TABNAME";
+            schemaTag = "TABSCHEMA";
+            nameTag = "TABNAME";
             break;
 
           case DbObjectType.PROCEDURE:
-            tabOrProc = "PROCSCHEMA";
-            procSchemaName = "PROCNAME";
+            schemaTag = "PROCSCHEMA";
+            nameTag = "PROCNAME";
             break;
 
           case DbObjectType.FUNCTION:
-            tabOrProc = "FUNCSCHEMA";
-            procSchemaName = "FUNCNAME";
+            schemaTag = "FUNCSCHEMA";
+            nameTag = "FUNCNAME";
             break;
 
           default: // do nothing
             break;
         }
 
-        string quote = "\"";
-        string singlequote = "\"";
-        ChooseQuoteChar(name, ref singlequote);
-        ChooseQuoteChar(schema, ref quote);
+        string schemaQuote = "\"";
+        string nameQuote = "\"";
+        ChooseQuoteChar(name, ref nameQuote);
+        ChooseQuoteChar(schema, ref schemaQuote);
 
-        string xxx = objectType.ToString();
+        string typeName = objectType.ToString();
 
         // With no name, the schema prefix alone is tested, and the selected nodes are COLUMN
         // elements below each matching object.
         if (!StringHelper.HasValue(name))
-          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", tabOrProc, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[starts-with(", schemaTag, ",", schemaQuote, schema, schemaQuote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
         else
-          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[starts-with(", procSchemaName, ",", singlequote, name, singlequote, ") and starts-with(", tabOrProc, ",", quote, schema, quote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[starts-with(", nameTag, ",", nameQuote, name, nameQuote, ") and starts-with(", schemaTag, ",", schemaQuote, schema, schemaQuote, ")]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString());
 
         // cache
         if (ObjectDocument == null)
           ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
 
-        XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(strDB);
+        XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(xpath);
         if (xmlnodelist != null && objectInfos != null)
         {
           foreach (XmlNode connxmlnode in xmlnodelist)
@@ -460,11 +460,11 @@ namespace IBM.Data.Tools.Model
             {
               // The candidates here are COLUMN nodes, so the exact check looks for these tags
               // below the column element.
-              FindNodeByValue(connxmlnode, tabOrProc, schema, ref xmlnode);
+              FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode);
             }
             else
             {
-              if (!FindNodeByValue(connxmlnode, tabOrProc, schema, ref xmlnode) || !FindNodeByValue(connxmlnode, procSchemaName, name, ref xmlnode))
+              if (!FindNodeByValue(connxmlnode, schemaTag, schema, ref xmlnode) || !FindNodeByValue(connxmlnode, nameTag, name, ref xmlnode))
                 xmlnode = null;
             }
 
@@ -493,31 +493,31 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       bool retval = false;
-      string strDB;
-      string tabOrProc = null;
-      string procSchemaName = null;
-      DbPlatformName dbplatformname;
+      string xpath;
+      string schemaTag = null;
+      string nameTag = null;
+      DbPlatformName platform;
 
       try {
         // get schema name and object name
-        strDB = string.Concat(QueryRootPath, "[@DBCONNNAME=\"", connection, "\"]");
+        xpath = string.Concat(QueryRootPath, "[@DBCONNNAME=\"", connection, "\"]");
 
         switch (objectType)
         {
           case DbObjectType.TABLE:
           case DbObjectType.VIEW:
-            tabOrProc = "TABSCHEMA";
-            procSchemaName = "TABNAME";
+            schemaTag = "TABSCHEMA";
+            nameTag = "TABNAME";
             break;
 
           case DbObjectType.PROCEDURE:
-            tabOrProc = "PROCSCHEMA";
-            procSchemaName = "PROCNAME";
+            schemaTag = "PROCSCHEMA";
+            nameTag = "PROCNAME";
             break;
 
           case DbObjectType.FUNCTION:
-            tabOrProc = "FUNCSCHEMA";
-            procSchemaName = "FUNCNAME";
+            schemaTag = "FUNCSCHEMA";
+            nameTag = "FUNCNAME";
             break;
 
           default: // do nothing
@@ -526,17 +526,17 @@ namespace IBM.Data.Tools.Model
 
         // The connection's cache is searched first, then the platform catalog. Results from both
         // are appended.
-        retval = CollectObjectsFromDefault(schema, objectType, tabOrProc, procSchemaName, strDB, ref objectInfos);
+        retval = CollectObjectsFromDefault(schema, objectType, schemaTag, nameTag, xpath, ref objectInfos);
 
-        ConnectionInfo dbconnprop = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
+        ConnectionInfo connInfo = ModelManager.GetOrCreate(null).CreateConnectionInfo(connection);
 
-        if (dbconnprop != null)
+        if (connInfo != null)
         {
-          dbplatformname = dbconnprop.GetPlatformName();
-          if (dbplatformname != default(DbPlatformName))
+          platform = connInfo.GetPlatformName();
+          if (platform != default(DbPlatformName))
           {
-            strDB = string.Concat(QueryRootPath, "[@", CacheElem.DBPLATFORMNAME.ToString(), "=\"", dbplatformname.ToString(), "\"]");
-            retval = QueryObjectsByPrefix(PlatformDocument, schema, objectType, tabOrProc, procSchemaName, strDB, ref objectInfos);
+            xpath = string.Concat(QueryRootPath, "[@", CacheElem.DBPLATFORMNAME.ToString(), "=\"", platform.ToString(), "\"]");
+            retval = QueryObjectsByPrefix(PlatformDocument, schema, objectType, schemaTag, nameTag, xpath, ref objectInfos);
           }
         }
       }
@@ -582,13 +582,13 @@ namespace IBM.Data.Tools.Model
         string quote = "\"";
         ChooseQuoteChar(schema, ref quote);
 
-        string xxx = objectType.ToString();
+        string typeName = objectType.ToString();
 
         // Only the schema is filtered here. Every object of the type whose schema starts with the
         // input is a candidate, and the exact schema check below narrows the set. An empty schema
         // yields starts-with(...,""), which is true for all, but FindNodeByValue then rejects
         // every node because the value is empty.
-        xpath = string.Concat(xpath, "/", xxx, "S/", xxx, "[starts-with(", schemaTag, ",", quote, schema, quote, ")]");
+        xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[starts-with(", schemaTag, ",", quote, schema, quote, ")]");
         xmlnodelist = document.SelectNodes(xpath);
 
         if (xmlnodelist != null && objectInfos != null)
@@ -725,29 +725,29 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       bool retval = false;
-      string strDB;
-      string tabOrProc = null;
-      string procSchemaName = null;
+      string xpath;
+      string schemaTag = null;
+      string nameTag = null;
 
       try {
-        strDB = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
+        xpath = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
 
         switch (objectType)
         {
           case DbObjectType.TABLE:
           case DbObjectType.VIEW:
-            tabOrProc = "TABSCHEMA";
-            procSchemaName = "TABNAME";
+            schemaTag = "TABSCHEMA";
+            nameTag = "TABNAME";
             break;
 
           case DbObjectType.PROCEDURE:
-            tabOrProc = "PROCSCHEMA";
-            procSchemaName = "PROCNAME";
+            schemaTag = "PROCSCHEMA";
+            nameTag = "PROCNAME";
             break;
 
           case DbObjectType.FUNCTION:
-            tabOrProc = "FUNCSCHEMA";
-            procSchemaName = "FUNCNAME";
+            schemaTag = "FUNCSCHEMA";
+            nameTag = "FUNCNAME";
             break;
 
           default: // do nothing
@@ -755,7 +755,7 @@ namespace IBM.Data.Tools.Model
         }
 
         // Only the connection's own cache is searched here, without the platform catalog.
-        retval = CollectDbObjectsByFilter(schema, name, objectType, tabOrProc, procSchemaName, strDB, ref objectInfos);
+        retval = CollectDbObjectsByFilter(schema, name, objectType, schemaTag, nameTag, xpath, ref objectInfos);
       }
       catch
       {
@@ -778,19 +778,19 @@ namespace IBM.Data.Tools.Model
 
       try
       {
-        string quote = "\"";
-        string singlequote = "\"";
-        ChooseQuoteChar(schema, ref singlequote);
-        ChooseQuoteChar(name, ref quote);
+        string nameQuote = "\"";
+        string schemaQuote = "\"";
+        ChooseQuoteChar(schema, ref schemaQuote);
+        ChooseQuoteChar(name, ref nameQuote);
 
-        string xxx = objectType.ToString();
+        string typeName = objectType.ToString();
 
         // With a schema, both prefixes must hold in the XPath, and both values are then checked
         // exactly per node.
         if (!StringHelper.HasValue(schema))
-          xpath = string.Concat(xpath, "/", xxx, "S/", xxx, "[starts-with(", nameTag, ",", quote, name, quote, ")]");
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[starts-with(", nameTag, ",", nameQuote, name, nameQuote, ")]");
         else
-          xpath = string.Concat(xpath, "/", xxx, "S/", xxx, "[starts-with(", nameTag, ",", quote, name, quote, ") and starts-with(", schemaTag, ",", singlequote, schema, singlequote, ")]");
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[starts-with(", nameTag, ",", nameQuote, name, nameQuote, ") and starts-with(", schemaTag, ",", schemaQuote, schema, schemaQuote, ")]");
 
         // cache
         if (ObjectDocument == null)
@@ -843,31 +843,31 @@ namespace IBM.Data.Tools.Model
       ref ArrayList objectInfos)  // OBJECT_INFO ArrayList
     {
       bool retval = false;
-      string strDB;
-      string tabOrProc = null;
-      string procSchemaName = null;
+      string xpath;
+      string schemaTag = null;
+      string nameTag = null;
       string colName = "COLNAME";
 
       try
       {
-        strDB = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
+        xpath = QueryRootPath + "[@DBCONNNAME=\"" + connection + "\"]";
 
         switch (objectType)
         {
           case DbObjectType.TABLE:
           case DbObjectType.VIEW:
-            tabOrProc = "TABSCHEMA";
-            procSchemaName = "TABNAME";
+            schemaTag = "TABSCHEMA";
+            nameTag = "TABNAME";
             break;
 
           case DbObjectType.PROCEDURE:
-            tabOrProc = "PROCSCHEMA";
-            procSchemaName = "PROCNAME";
+            schemaTag = "PROCSCHEMA";
+            nameTag = "PROCNAME";
             break;
 
           case DbObjectType.FUNCTION:
-            tabOrProc = "FUNCSCHEMA";
-            procSchemaName = "FUNCNAME";
+            schemaTag = "FUNCSCHEMA";
+            nameTag = "FUNCNAME";
             break;
 
           default: // do nothing
@@ -881,14 +881,14 @@ namespace IBM.Data.Tools.Model
         ChooseQuoteChar(name, ref namequote);
         ChooseQuoteChar(column, ref colquote);
 
-        string xxx = objectType.ToString();
+        string typeName = objectType.ToString();
 
         // Schema, object and column names are compared for equality in the XPath, so no prefix
         // filtering is needed afterwards.
         if (StringHelper.HasValue(schema) && StringHelper.HasValue(name) && StringHelper.HasValue(column))
-          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[", procSchemaName, "=", namequote, name, namequote, " and ", tabOrProc, "=", schemaquote, schema, schemaquote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[", nameTag, "=", namequote, name, namequote, " and ", schemaTag, "=", schemaquote, schema, schemaquote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
         else if (!StringHelper.HasValue(schema) && StringHelper.HasValue(name) && StringHelper.HasValue(column))
-          strDB = string.Concat(strDB, "/", xxx, "S/", xxx, "[", procSchemaName, "=", namequote, name, namequote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
+          xpath = string.Concat(xpath, "/", typeName, "S/", typeName, "[", nameTag, "=", namequote, name, namequote, "]/", CacheElem.COLUMNS.ToString(), "/", CacheElem.COLUMN.ToString(), "[", colName, "=", colquote, column, colquote, "]");
         else
           return retval;
 
@@ -896,7 +896,7 @@ namespace IBM.Data.Tools.Model
         if (ObjectDocument == null)
           ObjectDocument = ModelManager.GetOrCreate(null).DomInstance;
 
-        XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(strDB);
+        XmlNodeList xmlnodelist = ObjectDocument.SelectNodes(xpath);
         if (xmlnodelist != null && objectInfos != null)
         {
           foreach (XmlNode colxmlnode in xmlnodelist)
