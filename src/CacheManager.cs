@@ -33,9 +33,9 @@ namespace IBM.Data.Tools.Model
 
 		public CacheManager()
 		{
-			// Connection elements are selected with the form "<ListofApp>S/<ListofApp>". Every
+			// Connection elements are selected with the path "DATACONNECTIONS/DATACONNECTION". Every
 			// connection XPath below appends a predicate to this path.
-			connectionsPath = CacheElem.ListofApp.ToString() + "S/" + CacheElem.ListofApp.ToString();
+			connectionsPath = CacheElem.DATACONNECTION.ToString() + "S/" + CacheElem.DATACONNECTION.ToString();
 			currentConnectionPath = null;
 			this.connectionName = null;
 		}
@@ -117,7 +117,7 @@ namespace IBM.Data.Tools.Model
 			bool flag;
 
 			// root
-			root = CacheDocument.CreateNode(XmlNodeType.Element, CacheElem.ListofApp.ToString(), "");
+			root = CacheDocument.CreateNode(XmlNodeType.Element, CacheElem.DATACONNECTION.ToString(), "");
 			CacheDocument.DocumentElement.AppendChild(root);
 
 			dbconn = null;
@@ -516,7 +516,7 @@ namespace IBM.Data.Tools.Model
 		/// COLUMN entries.
 		/// </summary>
 		internal string GetObjectColumnsXml(ObjectType dbobject, string name1,
-			string name2, ConnectionInfo platformVersion)
+			string name2, ConnectionInfo connInfo)
 		{
 			XmlNode connnode;
 			XmlNodeList xmlnodes;
@@ -524,17 +524,17 @@ namespace IBM.Data.Tools.Model
 
 			// An unknown platform is resolved from the cached connection node and written back
 			// into the caller's ConnectionInfo. The column names chosen next depend on it.
-			if (platformVersion.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
+			if (connInfo.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.SetPlatformName(this.ParsePlatformName(platform));
+					connInfo.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
+			this.GetObjectNameColumns(dbobject, connInfo.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			// XPath 1.0 string literals have no escapes. A name containing a double quote is
@@ -562,7 +562,7 @@ namespace IBM.Data.Tools.Model
 		/// </summary>
 		internal string GetObjectFileName(ObjectType dbobject,
 			string name1, string name2,
-			ConnectionInfo platformVersion)
+			ConnectionInfo connInfo)
 		{
 			XmlNode retnode, connnode;
 			XmlAttribute fileAttr;
@@ -570,17 +570,17 @@ namespace IBM.Data.Tools.Model
 
 			strVal = null;
 
-			if (platformVersion.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
+			if (connInfo.GetPlatformName() == DbPlatformName.DBMS_UNKNOWN)
 			{
 				connnode = CacheDocument.SelectSingleNode(currentConnectionPath);
 				platform = null;
 				if (connnode != null)
 					platform = ConnectionNodeMapper.ReadPlatformName(connnode);
 				if (platform != null)
-					platformVersion.SetPlatformName(this.ParsePlatformName(platform));
+					connInfo.SetPlatformName(this.ParsePlatformName(platform));
 			}
 
-			this.GetObjectNameColumns(dbobject, platformVersion.GetPlatformName(), out column1, out column2);
+			this.GetObjectNameColumns(dbobject, connInfo.GetPlatformName(), out column1, out column2);
 			quote1 = "\"";
 			quote2 = "\"";
 			if (name1.IndexOf("\"") >= 0)
@@ -721,7 +721,7 @@ namespace IBM.Data.Tools.Model
 			{
 				if (StringHelper.HasValue(charto))
 				{
-					string xpath = CacheElem.DB2Connections.ToString() + "/" + CacheElem.ListofApp.ToString() + "/"
+					string xpath = CacheElem.DB2Connections.ToString() + "/" + CacheElem.DATACONNECTION.ToString() + "/"
 						+ ObjectType.PROCEDURE.ToString() + "S/" + ObjectType.PROCEDURE.ToString()
 						+ "[@" + CacheElem.Filename.ToString() + "=\"" + charto + "\"]";
 					ret = CacheDocument.SelectSingleNode(xpath);
@@ -971,7 +971,7 @@ namespace IBM.Data.Tools.Model
 		/// Swaps the named connection's DB390OPTIONS block for the parsed optionsXml. Nothing
 		/// changes, and the result is false, when either the XML or the existing block is missing.
 		/// </summary>
-		internal bool ReplaceConnection(string name, string optionsXml)
+		internal bool ReplaceConnectionOptions(string name, string optionsXml)
 		{
 			bool ret = false;
 			XmlDocument optionsDoc;
@@ -1118,7 +1118,7 @@ namespace IBM.Data.Tools.Model
 			result.AppendChild(root);
 			imported = null;
 
-			connections = source.DocumentElement.SelectNodes(CacheElem.ListofApp.ToString());
+			connections = source.DocumentElement.SelectNodes(CacheElem.DATACONNECTION.ToString());
 			if (connections != null)
 			{
 				foreach (XmlNode connection in connections)
@@ -1270,7 +1270,7 @@ namespace IBM.Data.Tools.Model
 		/// node, and clears the server files. For other types, it removes the one cached object
 		/// that matches schema and name. connection is used only to find the platform.
 		/// </summary>
-		internal void SaveObject(string schema, string name, ObjectType type, string connection)
+		internal void RemoveObject(string schema, string name, ObjectType type, string connection)
 		{
 			ConnectionInfo connInfo = null;
 			string xpath, platform, column1, column2, quote1, quote2;
@@ -1339,7 +1339,7 @@ namespace IBM.Data.Tools.Model
 		/// Removes a child object cached under a parent object, for example an index under a table,
 		/// when both are matched by their schema and name columns.
 		/// </summary>
-		internal void SaveRelatedObject(string schema, string name, ObjectType childType, ObjectType parentType,
+		internal void RemoveRelatedObject(string schema, string name, ObjectType childType, ObjectType parentType,
 			ConnectionInfo connInfo, string parentSchema, string parentName)
 		{
 			string childColumn1 = null, childColumn2 = null, parentColumn1 = null, parentColumn2 = null;

@@ -471,7 +471,7 @@ namespace IBM.Data.Tools.Model
     case ObjectType.DATABASE:
      // DATABASE drops nothing. It only updates the cache, and the empty sql then makes the method
      // return false.
-     cache.SaveObject(null, null, type, dbName);
+     cache.RemoveObject(null, null, type, dbName);
      break;
    }
 
@@ -495,7 +495,7 @@ namespace IBM.Data.Tools.Model
    if (error != null && error.Length != 0)
     hasError = true;
    else
-    cache.SaveObject(schema, name, type, dbName);
+    cache.RemoveObject(schema, name, type, dbName);
 
    return hasError;
   }
@@ -503,7 +503,7 @@ namespace IBM.Data.Tools.Model
   public void ExecuteBatch(string dbName)
   {
    SelectDatabase(dbName);
-   cache.SaveObject(null, null, ObjectType.DATABASE, dbName);
+   cache.RemoveObject(null, null, ObjectType.DATABASE, dbName);
   }
 
   public void RegisterObject(string schema, string name, ObjectType type, string dbName, DbPlatformName platform, IntPtr handle, bool cacheOnly)
@@ -511,7 +511,7 @@ namespace IBM.Data.Tools.Model
    SelectDatabase(dbName);
    if (cacheOnly)
    {
-    cache.SaveObject(schema, name, type, dbName);
+    cache.RemoveObject(schema, name, type, dbName);
     return;
    }
 
@@ -774,7 +774,7 @@ namespace IBM.Data.Tools.Model
 
   public bool HasSchemaEntry(string name, string value)
   {
-   return cache.ReplaceConnection(name, value);
+   return cache.ReplaceConnectionOptions(name, value);
   }
 
   public ConnectionInfo GetDataConnection()
@@ -1032,7 +1032,7 @@ namespace IBM.Data.Tools.Model
     if (error != null && error.Length != 0)
      return true;
 
-    cache.SaveRelatedObject(schema, name, type, parentType, this.ConnectionInfo, tableSchema, tableName);
+    cache.RemoveRelatedObject(schema, name, type, parentType, this.ConnectionInfo, tableSchema, tableName);
    }
    catch (Exception)
    {

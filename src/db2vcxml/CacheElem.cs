@@ -6,7 +6,6 @@ namespace IBM.Data.Tools.db2vcxml
 	public class CacheElem
 	{
 		public const string DB2Connections = "DATACONNECTIONS";
-		public const string ListofApp = "DATACONNECTION";
 		public const string DATACONNECTION = "DATACONNECTION";
 		public const string DBConnNameAttr = "DBCONNNAME";
 		public const string DBAliasAttr = "DBALIAS";

@@ -82,7 +82,7 @@ namespace IBM.Data.Tools.db2vcxml
 			ArrayList names = new ArrayList();
 
 			doc.LoadXml(xml);
-			foreach (XmlNode node in doc.DocumentElement.SelectNodes(CacheElem.ListofApp))
+			foreach (XmlNode node in doc.DocumentElement.SelectNodes(CacheElem.DATACONNECTION))
 				names.Add(Attribute(node, CacheElem.DBConnNameAttr));
 			return names;
 		}
@@ -96,9 +96,9 @@ namespace IBM.Data.Tools.db2vcxml
 			XmlDocument store = new XmlDocument();
 			XmlNode root = store.AppendChild(store.CreateElement("PASSWORDS"));
 
-			foreach (XmlNode conn in doc.SelectNodes("/" + CacheElem.DB2Connections + "/" + CacheElem.ListofApp + "[@" + CacheElem.PasswordAttr + "!='']"))
+			foreach (XmlNode conn in doc.SelectNodes("/" + CacheElem.DB2Connections + "/" + CacheElem.DATACONNECTION + "[@" + CacheElem.PasswordAttr + "!='']"))
 			{
-				XmlNode entry = root.AppendChild(store.CreateElement(CacheElem.ListofApp));
+				XmlNode entry = root.AppendChild(store.CreateElement(CacheElem.DATACONNECTION));
 				SetAttribute(store, entry, CacheElem.DBConnNameAttr, Attribute(conn, CacheElem.DBConnNameAttr));
 				SetAttribute(store, entry, CacheElem.PasswordAttr, Attribute(conn, CacheElem.PasswordAttr));
 				conn.Attributes.RemoveNamedItem(CacheElem.PasswordAttr);
@@ -116,7 +116,7 @@ namespace IBM.Data.Tools.db2vcxml
 			store.LoadXml(passwords);
 			foreach (XmlNode entry in store.DocumentElement.ChildNodes)
 			{
-				foreach (XmlNode conn in doc.SelectNodes("/" + CacheElem.DB2Connections + "/" + CacheElem.ListofApp))
+				foreach (XmlNode conn in doc.SelectNodes("/" + CacheElem.DB2Connections + "/" + CacheElem.DATACONNECTION))
 				{
 					if (Attribute(conn, CacheElem.DBConnNameAttr) == Attribute(entry, CacheElem.DBConnNameAttr))
 						SetAttribute(doc, conn, CacheElem.PasswordAttr, Attribute(entry, CacheElem.PasswordAttr));
