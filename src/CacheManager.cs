@@ -96,12 +96,12 @@ namespace IBM.Data.Tools.Model
 		/// Always creates a new element and hands it back through dbconn. An option set given as
 		/// null yields the bare element with no attributes mapped.
 		/// </summary>
-		private void CreateObjectSetNode(ObjectSet fillp, ref XmlNode dbconn)
+		private void CreateObjectSetNode(ObjectSet objects, ref XmlNode dbconn)
 		{
 			dbconn = CacheDocument.CreateNode(XmlNodeType.Element, CacheElem.DBConnElem.ToString(), "");
-			if (fillp != null)
+			if (objects != null)
 			{
-				ConnectionNodeMapper.FillNode(CacheDocument, fillp, ref dbconn);
+				ConnectionNodeMapper.FillNode(CacheDocument, objects, ref dbconn);
 			}
 		}
 
@@ -410,9 +410,9 @@ namespace IBM.Data.Tools.Model
 
 		/// <summary>
 		/// Replaces the whole cache with a new document that holds only the named connection copied
-		/// from chartodoc. No header or declaration is written here.
+		/// from source. No header or declaration is written here.
 		/// </summary>
-		internal void ImportConnection(XmlDocument chartodoc, string name, out ConnectionInfo connInfo)
+		internal void ImportConnection(XmlDocument source, string name, out ConnectionInfo connInfo)
 		{
 			XmlNode dbconn, impnode;
 			string tmpname, xpath;
@@ -426,7 +426,7 @@ namespace IBM.Data.Tools.Model
 			DbObjectSearch.ChooseQuoteChar(name, ref tmpname);
 			xpath = connectionsPath + "[@DBCONNNAME=" + tmpname + name + tmpname + "]";
 
-			dbconn = chartodoc.SelectSingleNode(xpath);
+			dbconn = source.SelectSingleNode(xpath);
 			if (dbconn == null)
 				return;
 
@@ -447,9 +447,9 @@ namespace IBM.Data.Tools.Model
 
 		/// <summary>
 		/// Replaces the cache with a bare root element followed by deep copies of every child of
-		/// chartodoc's root. No declaration or version attributes are added.
+		/// source's root. No declaration or version attributes are added.
 		/// </summary>
-		internal void CopyDocumentChildren(XmlDocument chartodoc)
+		internal void CopyDocumentChildren(XmlDocument source)
 		{
 			XmlNode root = null;
 
@@ -457,7 +457,7 @@ namespace IBM.Data.Tools.Model
 			root = CacheDocument.CreateNode(XmlNodeType.Element, CacheElem.DB2Connections.ToString(), "");
 			CacheDocument.AppendChild(root);
 
-			foreach (XmlNode conn in chartodoc.DocumentElement.ChildNodes)
+			foreach (XmlNode conn in source.DocumentElement.ChildNodes)
 			{
 				XmlNode impnode = CacheDocument.ImportNode(conn, true);
 				CacheDocument.DocumentElement.AppendChild(impnode);
@@ -613,9 +613,9 @@ namespace IBM.Data.Tools.Model
 		/// </summary>
 		internal string WriteObjectDdlFile(DataSet dsinfo, ObjectType objtype,
 			DbPlatformName dbType, string name1,
-			string name2, string chrdocpath)
+			string name2, string docPath)
 		{
-			string par, xpath, column1, column2, quote1, quote2, extension;
+			string folder, xpath, column1, column2, quote1, quote2, extension;
 			string retval = null;
 			XmlNode objnode, textnode;
 			XmlDocument tmpDoc;
@@ -671,11 +671,11 @@ namespace IBM.Data.Tools.Model
 				}
 
 				fsWrite = null;
-				par = serverFilesPath + "\\" + objtype.ToString() + "S";
-				if (!Directory.Exists(par))
-					Directory.CreateDirectory(par);
+				folder = serverFilesPath + "\\" + objtype.ToString() + "S";
+				if (!Directory.Exists(folder))
+					Directory.CreateDirectory(folder);
 
-				FileUtil.createUniqueFileRoutine(par, chrdocpath, name2, extension, out fsWrite);
+				FileUtil.createUniqueFileRoutine(folder, docPath, name2, extension, out fsWrite);
 				if (fsWrite == null)
 					return null;
 
@@ -711,19 +711,19 @@ namespace IBM.Data.Tools.Model
 
 		/// <summary>
 		/// Searches every cached connection, not only the current one, for a procedure whose
-		/// Filename attribute equals charto. Errors are swallowed and give null.
+		/// Filename attribute equals fileName. Errors are swallowed and give null.
 		/// </summary>
-		internal XmlNode FindProcedureNode(string charto)
+		internal XmlNode FindProcedureNode(string fileName)
 		{
 			XmlNode ret = null;
 
 			try
 			{
-				if (StringHelper.HasValue(charto))
+				if (StringHelper.HasValue(fileName))
 				{
 					string xpath = CacheElem.DB2Connections.ToString() + "/" + CacheElem.DATACONNECTION.ToString() + "/"
 						+ ObjectType.PROCEDURE.ToString() + "S/" + ObjectType.PROCEDURE.ToString()
-						+ "[@" + CacheElem.Filename.ToString() + "=\"" + charto + "\"]";
+						+ "[@" + CacheElem.Filename.ToString() + "=\"" + fileName + "\"]";
 					ret = CacheDocument.SelectSingleNode(xpath);
 				}
 			}
@@ -1613,7 +1613,7 @@ namespace IBM.Data.Tools.Model
 		internal bool SaveCache()
 		{
 			bool ret = false;
-			string val, chrfilePath, optionsFile;
+			string val, passwordFile, optionsFile;
 
 			if (this.EnsureCacheDirectories(false)
 				&& cacheFilePath != null && cacheFilePath.Length != 0
@@ -1628,8 +1628,8 @@ namespace IBM.Data.Tools.Model
 				if (val != null && val.Length != 0)
 				{
 					ConnectionNodeMapper.RestorePasswords(val, ref CacheDocument);
-					chrfilePath = FileUtil.getDefaultCacheLocation(false) + "\\passwords.txt";
-					ret = PasswordStore.Write(chrfilePath, val);
+					passwordFile = FileUtil.getDefaultCacheLocation(false) + "\\passwords.txt";
+					ret = PasswordStore.Write(passwordFile, val);
 				}
 			}
 

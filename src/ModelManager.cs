@@ -103,20 +103,20 @@ namespace IBM.Data.Tools.Model
    return ret_str;
   }
 
-  private void SetDefaultCxml(XmlDocument x, string s)
+  private void SetDefaultCxml(XmlDocument source, string name)
   {
    // DatabaseName is only updated when the import produced connection info. Otherwise the previous
    // name is kept.
-   cache.ImportConnection(x, s, out this.ConnectionInfo);
+   cache.ImportConnection(source, name, out this.ConnectionInfo);
    if (this.ConnectionInfo == null)
     return;
    else
-    DatabaseName = s;
+    DatabaseName = name;
   }
 
-  private void SetDefaultCxml(XmlDocument x)
+  private void SetDefaultCxml(XmlDocument source)
   {
-   cache.CopyDocumentChildren(x);
+   cache.CopyDocumentChildren(source);
   }
 
   public void SetDatabaseName(string name)
