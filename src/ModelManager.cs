@@ -718,7 +718,7 @@ namespace IBM.Data.Tools.Model
    if (UserSettingsStore.TryGetStatementTerminator(out terminator) && StringHelper.HasValue(terminator))
     args = args + " -td \"" + terminator + "\"";
 
-   DdlUtilityTask task = StatementFactory.CreateDdlUtilityTask(type, schema, name, this, TaskContext, this.ConnectionInfo, utility, args, "DDLOUTPUT", source);
+   DdlUtilityTask task = StatementFactory.CreateDdlUtilityTask(type, schema, name, this, TaskContext, this.ConnectionInfo, utility, args, DdlOutputSettings.DdlOutputFolder, source);
    if (!wait)
    {
     task.Run();
