@@ -477,6 +477,9 @@ namespace IBM.Data.Tools.Model
 
    if (sql == null || sql.Length == 0)
     return hasError;
+   // A named connection that the cache doesn't hold drops nothing.
+   if (StringHelper.HasValue(dbName) && dbName != DatabaseName)
+    return true;
 
    string quotedSchema = schema;
    string quotedName = name;
@@ -1014,6 +1017,8 @@ namespace IBM.Data.Tools.Model
 
     if (sql == null || sql.Length == 0)
      return hasError;
+    if (StringHelper.HasValue(dbName) && dbName != DatabaseName)
+     return true;
 
     string quotedSchema = schema;
     string quotedName = name;

@@ -150,6 +150,9 @@ namespace ModelTests
 
 			Assert.True(model.DropObject("ADMIN", "EMP", ObjectType.TABLE, "A", DbPlatformName.DBMS_DB2_LUW));
 			Assert.True(model.DropRelatedObject("ADMIN", "NOSUCH", ObjectType.INDEX, ObjectType.TABLE, "A", "EMP", "ADMIN"));
+			Assert.True(model.DropObject("ADMIN", "EMPV", ObjectType.VIEW, "NOSUCHDB", DbPlatformName.DBMS_DB2_LUW));
+			Assert.True(model.DropRelatedObject("ADMIN", "EMPIX", ObjectType.INDEX, ObjectType.TABLE, "NOSUCHDB", "EMP", "ADMIN"));
+			Assert.Equal("", Fresh.Run(model, "SELECT '\"ADMIN\".\"EMPV\"'::regclass::text AS V, '\"ADMIN\".\"EMPIX\"'::regclass::text AS I"));
 			Assert.Contains("<TABNAME>EMP</TABNAME>", model.GetObjectScript(ObjectType.TABLE, null, true, false));
 		}
 
