@@ -477,8 +477,8 @@ namespace IBM.Data.Tools.Model
 
    if (sql == null || sql.Length == 0)
     return hasError;
-   // A named connection that the cache doesn't hold drops nothing.
-   if (StringHelper.HasValue(dbName) && dbName != DatabaseName)
+   // A connection that the cache doesn't hold, named or selected, drops nothing.
+   if (CreateConnectionInfo(StringHelper.HasValue(dbName) ? dbName : DatabaseName) == null)
     return true;
 
    string quotedSchema = schema;
@@ -1017,7 +1017,7 @@ namespace IBM.Data.Tools.Model
 
     if (sql == null || sql.Length == 0)
      return hasError;
-    if (StringHelper.HasValue(dbName) && dbName != DatabaseName)
+    if (CreateConnectionInfo(StringHelper.HasValue(dbName) ? dbName : DatabaseName) == null)
      return true;
 
     string quotedSchema = schema;

@@ -154,6 +154,11 @@ namespace ModelTests
 			Assert.True(model.DropRelatedObject("ADMIN", "EMPIX", ObjectType.INDEX, ObjectType.TABLE, "NOSUCHDB", "EMP", "ADMIN"));
 			Assert.Equal("", Fresh.Run(model, "SELECT '\"ADMIN\".\"EMPV\"'::regclass::text AS V, '\"ADMIN\".\"EMPIX\"'::regclass::text AS I"));
 			Assert.Contains("<TABNAME>EMP</TABNAME>", model.GetObjectScript(ObjectType.TABLE, null, true, false));
+
+			model.RemoveEntry("A");
+			Assert.True(model.DropObject("ADMIN", "EMPV", ObjectType.VIEW, "A", DbPlatformName.DBMS_DB2_LUW));
+			Assert.True(model.DropObject("ADMIN", "EMPV", ObjectType.VIEW, null, DbPlatformName.DBMS_DB2_LUW));
+			Assert.Equal("", Fresh.Run(model, "SELECT '\"ADMIN\".\"EMPV\"'::regclass::text AS V"));
 		}
 
 		[Fact]
