@@ -498,7 +498,7 @@ namespace IBM.Data.Tools.Model
    if (error != null && error.Length != 0)
     hasError = true;
    else
-    cache.RemoveObject(schema, name, type, dbName);
+    cache.RemoveObject(schema, name, type, StringHelper.HasValue(dbName) ? dbName : DatabaseName);
 
    return hasError;
   }
@@ -514,7 +514,7 @@ namespace IBM.Data.Tools.Model
    SelectDatabase(dbName);
    if (cacheOnly)
    {
-    cache.RemoveObject(schema, name, type, dbName);
+    cache.RemoveObject(schema, name, type, StringHelper.HasValue(dbName) ? dbName : DatabaseName);
     return;
    }
 

@@ -128,7 +128,7 @@ namespace ModelTests
 			string functions = model.GetObjectScript(ObjectType.FUNCTION, null, false, true);
 
 			Assert.False(model.DropObject("ADMIN", "T1", ObjectType.TABLE, "A", DbPlatformName.DBMS_DB2_LUW));
-			Assert.False(model.DropObject("ADMIN", "V1", ObjectType.VIEW, "A", DbPlatformName.DBMS_DB2_LUW));
+			Assert.False(model.DropObject("ADMIN", "V1", ObjectType.VIEW, null, DbPlatformName.DBMS_DB2_LUW));
 			Assert.False(model.DropObject("ADMIN", SpecificName(procedures, "P1"), ObjectType.PROCEDURE, "A", DbPlatformName.DBMS_DB2_LUW));
 			Assert.False(model.DropObject("ADMIN", SpecificName(functions, "F1"), ObjectType.FUNCTION, "A", DbPlatformName.DBMS_DB2_LUW));
 			Assert.False(model.DropObject("ADMIN", "P2", ObjectType.PROCEDURE, "Z", DbPlatformName.DBMS_DB2_ZOS));
@@ -182,7 +182,7 @@ namespace ModelTests
 			ModelManager model = Fresh.Connected(null, "A");
 			model.GetObjectScript(ObjectType.TABLE, null, false, true);
 
-			model.RegisterObject("ADMIN", "EMP", ObjectType.TABLE, "A", DbPlatformName.DBMS_DB2_LUW, System.IntPtr.Zero, true);
+			model.RegisterObject("ADMIN", "EMP", ObjectType.TABLE, null, DbPlatformName.DBMS_DB2_LUW, System.IntPtr.Zero, true);
 			Assert.DoesNotContain("<TABNAME>EMP</TABNAME>", model.GetObjectScript(ObjectType.TABLE, null, true, false));
 			model.RegisterObject("ADMIN", "EMP", ObjectType.TABLE, "A", DbPlatformName.DBMS_DB2_LUW, System.IntPtr.Zero, false);
 			TaskController.GetInstance().Wait();
